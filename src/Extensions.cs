@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using Swing.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Extensions
+{
+    /// <summary>
+    /// Shared by all scripts, with one entry per lock name. A finished coroutine's entry stays
+    /// until the same name is used again.
+    /// </summary>
+    public static Dictionary<string, Coroutine> processes = new Dictionary<string, Coroutine>();
+
+    #region Coroutines
+
+    public static Coroutine ExclusiveProcess<T>(this MonoBehaviour script, float duration, float delay,
+        Action<float, T[]> step,
+        AnimationCurve curve, string lockName, params T[] args)
+    {
+        // Stop and drop any process already held under lockName first. This keeps only the newest
+        // animation on that name running, and lets the Add below never meet a duplicate key.
+        if (processes.ContainsKey(lockName))
+        {
+            if (processes[lockName] != null)
+                script.StopCoroutine(processes[lockName]);
+            processes.Remove(lockName);
+        }
+
+        var result = script.Process(duration, delay, step, curve, args);
+
+        processes.Add(lockName, result);
+        return result;
+    }
+
+    public static Coroutine Process<T>(this MonoBehaviour script, float duration, float delay, Action<float, T[]> step,
+        AnimationCurve curve, params T[] args)
+    {
+        return script.StartCoroutine(Toolkit.DefaultCoroutine(duration, delay, (float t, T[] o) => { step(t, o); },
+            null, curve, args));
+    }
+
+    public static Coroutine Schedule<T>(this MonoBehaviour script, Action<T> action, float delay, T args)
+    {
+        return script.StartCoroutine(Toolkit.ScheduleCoroutine(action, delay, args));
+    }
+
+    public static Coroutine Schedule<T>(this MonoBehaviour script, Action<T[]> action, float delay, params T[] args)
+    {
+        return script.StartCoroutine(Toolkit.ScheduleCoroutine(action, delay, args));
+    }
+
+    public static Coroutine Schedule(this MonoBehaviour script, Action action, float delay)
+    {
+        return script.StartCoroutine(Toolkit.ScheduleCoroutine(action, delay));
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Raises only the first character, e.g. "captain" becomes "Captain". Throws on an empty or
+    /// null string.
+    /// </summary>
+    public static string FirstUppercase(this string s)
+    {
+        return char.ToUpper(s[0]) + s.Substring(1);
+    }
+}

@@ -1,0 +1,39 @@
+namespace UnityEngine.PostProcessing
+{
+    /// <summary>
+    /// These attributes only carry constructor values. Editor code reading them decides their
+    /// effect. dirty is the only mutable field.
+    /// </summary>
+    public sealed class GetSetAttribute : PropertyAttribute
+    {
+        public readonly string name;
+        public bool dirty;
+
+        public GetSetAttribute(string name)
+        {
+            this.name = name;
+        }
+    }
+
+    public sealed class MinAttribute : PropertyAttribute
+    {
+        public readonly float min;
+
+        public MinAttribute(float min)
+        {
+            this.min = min;
+        }
+    }
+
+    public sealed class TrackballAttribute : PropertyAttribute
+    {
+        public readonly string method;
+
+        public TrackballAttribute(string method)
+        {
+            this.method = method;
+        }
+    }
+
+    public sealed class TrackballGroupAttribute : PropertyAttribute {}
+}

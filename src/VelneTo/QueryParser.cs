@@ -1,0 +1,123 @@
+using GameDevWare.Dynamic.Expressions;
+using GameDevWare.Dynamic.Expressions.CSharp;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace VelneTo
+{
+    public class QueryParser : MonoBehaviour
+    {
+        public bool debugSmartQueries;
+        public ReferenceLibrary refLib;
+        
+        void Start()
+        {
+            QueryHelper.debugMode = debugSmartQueries;
+            QueryHelper.Init();
+        }
+        
+        [ContextMenu("Debug")]
+        void Test()
+        {
+            QueryHelper.Init();
+            refLib.BuildFinders();
+
+            var book = refLib.InstantiateTemplate("book") as Character;
+            var b = QueryHelper.Evaluate<bool>(book, "age=35&strength>0");
+            Debug.Log(b);
+        }
+    }
+
+
+    /// <summary>
+    /// Rewrites a stat query into C# and evaluates it against the attributes of queryTarget.
+    /// </summary>
+    public static class QueryHelper
+    {
+        public static bool debugMode;
+        public static KnownTypeResolver typeResolver;
+        public static string[] expressionSeparators = new string[] { "==", ">=", "<=", "&&", "||", "&", "|", "+", "-", "/", "*", "!", ">", "<", "=", "(", ")", "%" };
+        public static AttributeDatabase queryTarget;
+        public static string id { get { return queryTarget.id.ToString(); } }
+
+        public static void Init()
+        {
+            var typeArray = new List<Type>();
+            typeArray.Add(typeof(QueryHelper));
+            typeResolver = new KnownTypeResolver(typeArray, null, TypeDiscoveryOptions.All);
+        }
+
+        public static T Evaluate<T>(AttributeDatabase target, string expression)
+        {
+            if (debugMode)
+            {
+                Debug.Log("EXPRESSION EVAL : " + expression);
+            }
+            
+            // ComputeExpression and id both read this static field, so it must be set before
+            // computing.
+            queryTarget = target;
+            expression = ComputeExpression<T>(expression);
+            
+            if (debugMode)
+            {
+                Debug.Log("COMPUTED : " + expression);
+            }
+            
+            var result = CSharpExpression.Evaluate<T>(expression, typeResolver);
+            Debug.Log(result);
+            return result;
+        }
+
+        public static string ComputeExpression<T>(string expression)
+        {
+            bool boolResult = typeof(T) == typeof(bool);
+
+            var editDist = new System.Text.StringBuilder(expression);
+            editDist.Replace("&", "&&"); // patch for '&'
+            // Two-character comparisons are parked as ">>", "<<" and "!!" so the '=' to '==' pass
+            // skips them, then restored. For example, "age=35&str>=2" becomes "age==35&&str>=2".
+            editDist.Replace(">=", ">>");
+            editDist.Replace("<=", "<<");
+            editDist.Replace("!=", "!!");
+            editDist.Replace("=", "==");
+            editDist.Replace(">>", ">=");
+            editDist.Replace("<<", "<=");
+            editDist.Replace("!!", "!=");
+            // Every occurrence of "id" is replaced with the target's id.
+            editDist.Replace("id", id);
+            editDist.Replace("all", "true");
+            expression = editDist.ToString();
+
+            // Operands are split out by the separators. Numbers and boolean literals stay, and
+            // everything else is looked up as an attribute path.
+            string[] tokenizedExp = expression.Split(expressionSeparators, StringSplitOptions.RemoveEmptyEntries);
+            foreach (var token in tokenizedExp)
+            {
+                float n;
+                if (float.TryParse(token.ToLower(), out n) || token == "true" || token == "false" || token == "QueryHelper.id")
+                {
+                    continue;
+                }
+
+                var val = queryTarget.GetValueFromPath("attributes." + token);
+                // A Trait counts as present, so it becomes true. A missing attribute becomes
+                // false.
+                if (val is Trait) { val = "true"; }
+                editDist.Replace(token, val == null ? "false" : val.ToString());
+            }
+
+            editDist.Replace("True", "true");
+            editDist.Replace("False", "false");
+            // For non-bool results, booleans become 1 and 0 so they can take part in arithmetic.
+            if (!boolResult)
+            {
+                editDist.Replace("true", 1.ToString());
+                editDist.Replace("false", 0.ToString());
+            }
+
+            return editDist.ToString();
+        }
+    }
+}
