@@ -223,19 +223,20 @@ namespace Host
             text.charChoicePrefab = charChoice;
             text.objectChoicePrefab = VelnetoObjectChoice.Prefab();
 
-            // announcements, popups, winner
+            // announcements, popups
             var board = Rect("AnnouncementBoard", c, 0, 100, 900, 100);
             var boardText = Txt("AnnouncementText", board, string.Empty, 0, 0, 880, 90);
             var popup = Rect("Popup", c, 0, 0, 900, 400);
             var popupTitle = Txt("PopupTitle", popup, string.Empty, 0, 150, 880);
             var popupText = Txt("PopupText", popup, string.Empty, 0, 0, 880, 200);
             popup.gameObject.SetActive(false);
-            var winner = Tmp("WinnerName", c, 0, 0, 900, 120);
 
             // the white fade covers everything; when it takes rays its clicks continue too.
             var fade = Img("FadeScreen", c, 0, 0, 1920, 1080);
             fade.color = Color.clear;
             fade.gameObject.AddComponent<Button>().onClick.AddListener(ui.ClickOnCanvas);
+            // The winner's title is drawn above the fade, which the game leaves white after the last interlude.
+            var winner = Tmp("WinnerName", c, 0, 0, 900, 120);
 
             // virtual pointer (pad cursor)
             var pointerImage = Img("VirtualPointer", c, 0, 0, 32, 32);

@@ -73,7 +73,7 @@ namespace VelneTo
 
 				if (GUILayout.Button("End of turn"))
 				{
-					game.EndOfTurn(game.currentPlayerIndex);
+					game.EndOfTurn(game.GetCurrentPlayer().id);
 				}
 
 				GUILayout.EndVertical();
