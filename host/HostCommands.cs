@@ -11,15 +11,16 @@ namespace Host
     /// <summary>
     /// Input commands that reach the game the way the engine delivers it: the mouse is moved onto an
     /// object's screen position (Input.mousePosition), the button is pressed and released (Input, read by
-    /// the EventSystem and the game's own Update), IMGUI buttons are clicked by label. Each press, release
-    /// or move runs one frame so the engine sees the change. Objects are named by GameObject name, by the
+    /// the EventSystem and the game's own Update), IMGUI buttons are clicked by label, a pad's axes and
+    /// virtual buttons are set (kept until changed). Each press, release, move, axis or button runs one
+    /// frame so the engine sees the change. Objects are named by GameObject name, by the
     /// text they show (Text/TMP label), or for island locations by the location's name; "name#2" picks
     /// the second match.
     /// </summary>
     public static class HostCommands
     {
         public const string Help =
-            "seed N | event <inkPath> <deckName> (before the scene: DeckSystem's debug event) | debug ink|tasks | inspect <ComponentType> | mouse <name> | press | release | drag <name> <name> | click <name or label> | key <KeyCode> | screen | sounds | frames N | wait <seconds> | quit";
+            "seed N | event <inkPath> <deckName> (before the scene: DeckSystem's debug event) | debug ink|tasks | inspect <ComponentType> | mouse <name> | press | release | axis <name> <value> | button <name> press|release | drag <name> <name> | click <name or label> | key <KeyCode> | screen | sounds | frames N | wait <seconds> | quit";
 
         /// <summary>Carries out one of these commands; false when the command is not one of them.</summary>
         public static bool Execute(string line)
@@ -37,6 +38,20 @@ namespace Host
                     return true;
                 case "release":
                     Input.SetMouseButton(0, false);
+                    Frame();
+                    return true;
+                case "axis":
+                    // A stick axis ("Horizontal", "Vertical"), kept at the value until changed.
+                    string[] axis = arg.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (axis.Length != 2 || !float.TryParse(axis[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value)) { Console.WriteLine("usage: axis <name> <value>"); return true; }
+                    Input.SetAxis(axis[0], value);
+                    Frame();
+                    return true;
+                case "button":
+                    // A virtual button ("Submit", the pad's validate), held until released.
+                    string[] button = arg.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                    if (button.Length != 2 || (button[1] != "press" && button[1] != "release")) { Console.WriteLine("usage: button <name> press|release"); return true; }
+                    Input.SetButton(button[0], button[1] == "press");
                     Frame();
                     return true;
                 case "drag":

@@ -509,7 +509,20 @@ $StatTest:strength-3
 }
 + Hurry back to the boat
     Nobody looks back.
++ {TEAM >= CREW} Follow the serpent down into the reef
+    -> into_the_reef
 - -> DONE
+
+// Offered only when the team is the whole crew: each pass loses one character still at the location ($ExpressionTest reads
+// the live team TEAM_ID; ext_StatTest reads the chapter's copy), and the crew drops out at the next turn's start.
+= into_the_reef
+$ExpressionTest:1,{TEAM_ID}
+{OUTPUT_0:
+    $LooseChar:{OUTPUT_0}
+    -> into_the_reef
+}
+The reef closes over the whole crew of the {VEHICLE}. Nobody comes back up.
+-> DONE
 
 === danger_patrol ===
 A navy patrol blocks the beach and demands papers nobody has.
@@ -747,6 +760,8 @@ The tide turns. {NAME} has morale {OUTPUT_0} and luck {ext_GetValue(LEADER_ID, "
     {OUTPUT_0:The ghost is still restless.|The ghost is at peace and drifts out to sea.}
 + <mate>{NAME} rows the crew back to the {VEHICLE}
     The cove falls silent behind them.
++ <cook=mate,?>{NAME} cooks a fish stew for the ghost
+    The ghost sniffs the pot and smiles for the first time in a hundred years.
 -
 $PurgeChar
 -> DONE

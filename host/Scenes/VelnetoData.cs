@@ -135,6 +135,8 @@ namespace Host
             // Recruit templates the story names.
             var hermit = Character("hermit", "Oswin", "the Hermit", "M", 1, 5, 2, age: 70);
             var smuggler = Character("smuggler", "Lia", "Marr", "F", 3, 2, 4);
+            // QueryParser's "Debug" menu item instantiates "book" as a character and asks "age=35&strength>0" of it.
+            var book = Character("book", "Book", string.Empty, "U", 1, 1, 1, age: 35);
 
             a.defaultLocation = Location("default_location", "place");
             a.archipelago = Location("archipelago", "archipelago");
@@ -158,7 +160,7 @@ namespace Host
             bruno.inventoryAtStart.Add(spyglass);
             chidi.inventoryAtStart.Add(rum);
 
-            var all = new List<ScriptableObject> { anna, bruno, chidi, a.randomBase, hermit, smuggler, a.defaultLocation, a.archipelago, ship, observatory };
+            var all = new List<ScriptableObject> { anna, bruno, chidi, a.randomBase, hermit, smuggler, book, a.defaultLocation, a.archipelago, ship, observatory };
             all.AddRange(items);
             lib.AddTemplateReferences(all.ToArray(), all.ConvertAll(o => o.name).ToArray());
             a.library = lib;

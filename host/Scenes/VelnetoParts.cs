@@ -112,10 +112,11 @@ namespace Host
 
         public static AnimationCurve Linear() { return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)); }
 
-        /// <summary>A gauge of count cells, for statName.</summary>
-        public static T Gauge<T>(string name, Transform parent, string statName, int count, float x, float y) where T : Component
+        /// <summary>A gauge of count cells, for statName; with rowLength, in rows of that many, the rows past the first drawn only where filled.</summary>
+        public static T Gauge<T>(string name, Transform parent, string statName, int count, float x, float y, int rowLength = 0) where T : Component
         {
-            var rt = Rect(name, parent, x, y, count * 12, 12);
+            int row = rowLength > 0 ? rowLength : count;
+            var rt = Rect(name, parent, x, y, row * 12, 12);
             var g = rt.gameObject.AddComponent(typeof(T)) as T;
             if (g is VelneTo.StatGauge sg)
             {
@@ -124,8 +125,9 @@ namespace Host
                 sg.emptyColor = new Color(1, 1, 1, 0.2f);
                 sg.overlayColor = Color.clear;
                 sg.feedbackDuration = 0.3f;
+                sg.overlayThreshold = row;
                 sg.data = new Image[count];
-                for (int i = 0; i < count; i++) { sg.data[i] = Img("Cell" + i, rt, -count * 6 + 6 + i * 12, 0, 10, 10); }
+                for (int i = 0; i < count; i++) { sg.data[i] = Img("Cell" + i, rt, -row * 6 + 6 + i % row * 12, -(i / row) * 12, 10, 10); }
             }
             return g;
         }

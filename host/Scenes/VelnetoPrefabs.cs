@@ -92,8 +92,7 @@ namespace Host
             info.playerBackground = go.AddComponent<Image>();
             info.playerBackground.raycastTarget = false;
             info.playerName = Txt("Name", go.transform, string.Empty, 0, 25, 200, 30);
-            info.resourceGauge = Gauge<StatGauge>("Resources", go.transform, "resource", 10, 0, 0);
-            info.characterGauge = Gauge<StatGauge>("Characters", go.transform, "characters", 6, 0, -20);
+            info.resourceGauge = Gauge<StatGauge>("Resources", go.transform, "resource", VelnetoScene.ResourceCells, 0, 0, 10);
             info.actionPointsExtension = Img("ActionPoints", go.transform, 130, 0, 40, 40);
             info.actionPointsAmount = Txt("ActionPointsAmount", info.actionPointsExtension.transform, string.Empty, 0, 0, 40, 40);
             FillTree(go);

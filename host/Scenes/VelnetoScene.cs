@@ -32,6 +32,12 @@ namespace Host
             "lottery_char", "lottery_challenge",
         };
 
+        /// <summary>
+        /// Cells of a resource gauge (rows of ten): StatGauge's payment feedback reads the cell of the crew's last coin,
+        /// so a gauge holds more cells than the coins a crew gathers in a game of the shipped story.
+        /// </summary>
+        public const int ResourceCells = 100;
+
         public static readonly string[] MusicNames = { "intro_loop_01", "revelation_01", "theme", "shrine_theme" };
         public static readonly string[] RandomMusicNames = { "island_01", "island_02", "island_03" };
 
@@ -123,7 +129,8 @@ namespace Host
             camGo.transform.position = new Vector3(0, 0, -10);
             var boatsCamera = camGo.AddComponent<BoatsCamera>();
             boatsCamera.gameShot = camGo.transform.position;
-            boatsCamera.wideShot = camGo.transform.position;
+            // The wide shot pulls back from the game shot, never closer than z = -20 (as GameUI sets it for each island).
+            boatsCamera.wideShot = new Vector3(0, 0, -20);
 
             var islandMaker = Add<IslandMaker>("IslandMaker", r);
             islandMaker.transform.position = new Vector3(0, 0, 10);
@@ -165,7 +172,6 @@ namespace Host
             var right = Rect("PlayerInfoRight", p, 800, 300, 240, 400);
             var shipImage = Img("Ship", p, -800, -440, 200, 140);
             var playerName = Txt("PlayerName", p, string.Empty, -800, -340);
-            var resources = Gauge<StatGauge>("Resources", p, "resource", 10, -800, -520);
             var endTurn = Btn("EndOfTurn", p, "End of turn", 800, -440, 200, 80);
             endTurn.onClick.AddListener(ui.EndOfTurn);
             var mapPieces = Gauge<StatGauge>("MapPieces", p, "map", 6, 0, 500);
@@ -187,15 +193,16 @@ namespace Host
             var leftBox = Rect("LeftCharBox", n, -700, 300, 400, 120);
             var leftText = Txt("LeftCharText", leftBox, string.Empty, 0, 30, 380);
             var leftInit = Txt("LeftCharInitiative", leftBox, string.Empty, 0, -10, 380);
-            var leftGauge = Gauge<StatGauge>("LeftCharResources", leftBox, "resource", 10, 0, -45);
+            var leftGauge = Gauge<StatGauge>("LeftCharResources", leftBox, "resource", ResourceCells, 0, -45, 10);
             var rightBox = Rect("RightCharBox", n, 700, 300, 400, 120);
             var rightText = Txt("RightCharText", rightBox, string.Empty, 0, 30, 380);
             var leftFull = Img("LeftCharFull", n, -600, -50, 300, 500);
             var rightFull = Img("RightCharFull", n, 600, -50, 300, 500);
             var resoMap = Gauge<StatGauge>("ResoMapPieces", n, "map", 6, 0, 360);
             var narrativeText = Tmp("NarrativeText", n, 0, 100, 1000, 300);
-            var choices = Rect("NarrativeChoices", n, 0, -150, 1600, 80);
-            Row(choices, 30);
+            // The choice row spans the screen; its buttons narrow (down to their minimum width) so that every choice stays on it.
+            var choices = Rect("NarrativeChoices", n, 0, -150, 1840, 80);
+            Row(choices, 10);
             var continueButton = Btn("ContinueButton", n, "Continue", 700, -200, 200, 70);
             continueButton.onClick.AddListener(ui.ClickOnCanvas);
             var continueGroup = continueButton.gameObject.AddComponent<CanvasGroup>();
@@ -210,11 +217,13 @@ namespace Host
             var choicePrefab = Engine.NewPrefab("ChoiceButton");
             choicePrefab.AddComponent<RectTransform>().sizeDelta = new Vector2(400, 70);
             choicePrefab.AddComponent<Image>();
+            Narrows(choicePrefab, 400);
             text.narrativeChoicePrefab = choicePrefab.AddComponent<Button>();
             Tmp("Label", choicePrefab.transform, 0, 0, 400, 70);
             var charChoicePrefab = Engine.NewPrefab("CharChoiceButton");
             charChoicePrefab.AddComponent<RectTransform>().sizeDelta = new Vector2(400, 90);
             charChoicePrefab.AddComponent<Image>();
+            Narrows(charChoicePrefab, 400);
             var charChoice = charChoicePrefab.AddComponent<CharChoiceButton>();
             charChoice.button = charChoicePrefab.AddComponent<Button>();
             charChoice.choiceText = Tmp("Label", charChoicePrefab.transform, 40, 0, 320, 90);
@@ -235,12 +244,14 @@ namespace Host
             var fade = Img("FadeScreen", c, 0, 0, 1920, 1080);
             fade.color = Color.clear;
             fade.gameObject.AddComponent<Button>().onClick.AddListener(ui.ClickOnCanvas);
-            // The winner's title is drawn above the fade, which the game leaves white after the last interlude.
+            // The winner's title is drawn above the fade (white when the game ends after an interlude).
             var winner = Tmp("WinnerName", c, 0, 0, 900, 120);
 
             // virtual pointer (pad cursor)
             var pointerImage = Img("VirtualPointer", c, 0, 0, 32, 32);
             pointerImage.enabled = false;
+            // VirtualPointer takes its anchored position for screen pixels: the cursor is anchored at the bottom-left corner.
+            pointerImage.rectTransform.anchorMin = pointerImage.rectTransform.anchorMax = Vector2.zero;
             var pointer = pointerImage.gameObject.AddComponent<VirtualPointer>();
             pointer.rectTransform = pointerImage.rectTransform;
             pointer.eventSystem = root.GetComponentInChildren<EventSystem>(true);
@@ -286,7 +297,6 @@ namespace Host
             ui.playerInfoRightBlock = right;
             ui.shipImage = shipImage;
             ui.playerName = playerName;
-            ui.resourceContainer = resources;
             ui.placementUI = placement;
             ui.narrativeGroup = narrative;
             ui.canvasScaler = scaler;
@@ -345,7 +355,7 @@ namespace Host
             inkFlow.timeMultiplier = 1f;
 
             // ---- scene scripts: the sea's islets, cursor, breathing continue button, hourglass runes, editor helpers
-            VelnetoDecor.Add(r, hand, continueButton, resources, islandMaker);
+            VelnetoDecor.Add(r, hand, continueButton, mapPieces, islandMaker);
 
             // What the saved scene holds where nothing was set: blank art, empty lists, blank engine objects.
             FillTree(root);
@@ -363,6 +373,17 @@ namespace Host
             deck.discard = Go("Discard", deck.transform);
             deck.bin = Go("Bin", deck.transform);
         }
+
+        /// <summary>A choice's layout element: its width in the choice row, down to <see cref="ChoiceMinWidth"/> when the row is full.</summary>
+        public static LayoutElement Narrows(GameObject go, float width)
+        {
+            var e = go.GetComponent<LayoutElement>() ?? go.AddComponent<LayoutElement>();
+            e.minWidth = ChoiceMinWidth;
+            e.preferredWidth = width;
+            return e;
+        }
+
+        public const float ChoiceMinWidth = 150;
 
         static void Row(Transform t, float spacing)
         {

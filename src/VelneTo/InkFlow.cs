@@ -561,6 +561,8 @@ namespace VelneTo
             // The crew count is the number of characters in hand plus those on board.
             story.variablesState[INKVAR_CREW_COUNT] = player.charactersInHand.Count + player.charactersOnBoard.Count;
             story.variablesState[INKVAR_CREW] = player.GetCrew().id;
+            // Character selectors in choices (<alias=request>) draw from the same crew.
+            companions = player.GetCrew();
             story.variablesState[INKVAR_PLAYERID] = player.id;
             story.variablesState[INKVAR_TURNSELAPSED] = this.game.turn;
             if (this.game.currentIsland != null)

@@ -124,7 +124,9 @@ namespace Tests
                     gauge.images[3].rectTransform.anchoredPosition = new Vector2(999, 999);
                     islet = Engine.Find("Islet0").transform;
                 })
-                .Then("menu resourceResources Place", () => Assert.Equal(new Vector3(4, 5, -20), camera.transform.position))
+                .Then("menu mapMapPieces Place", () => Assert.Equal(new Vector3(4, 5, -20), camera.transform.position))
+                // QueryParser's "Debug" item instantiates the "book" template and evaluates its query on it.
+                .Then("menu QueryParser Debug")
                 .Then("frames 20", () => Assert.Equal(cell, Engine.FindObjectsOfType<GaugePlacementHelper>().Single().images[3].rectTransform.anchoredPosition))
                 .Then("screen", () =>
                 {
@@ -133,7 +135,8 @@ namespace Tests
                     Assert.Contains(Engine.GuiLog, g => g.StartsWith("texture cursor 32x32"));
                 }));
             Assert.Contains("menu Main Camera > WideShot (BoatsCamera.SetWideShot)", output);
-            Assert.Contains("menu resourceResources > Helper place (GaugePlacementHelper.Place)", output);
+            Assert.Contains("menu mapMapPieces > Helper place (GaugePlacementHelper.Place)", output);
+            Assert.Contains("menu QueryParser > Debug (QueryParser.Test)\nTrue\nTrue\n", output.Replace("\r", string.Empty));
         }
     }
 }

@@ -36,6 +36,23 @@ namespace Tests
         }
 
         [Fact]
+        public void The_panels_end_of_turn_sends_the_hand_of_a_player_seated_off_his_index_to_his_own_ship()
+        {
+            // Seed 1 breaks the initiative tie for P2 (id 1), who takes seat 0.
+            var game = Begin(seed: 1);
+            var me = game.GetCurrentPlayer();
+            var hand = me.charactersInHand.ToList();
+            Assert.NotEqual(game.currentPlayerIndex, me.id);
+
+            // While the island's name shows, the placement UI is hidden: the click reaches HumanPlayer's IMGUI panel.
+            Do("click End of turn");
+
+            Assert.Equal(hand, game.currentIsland.ships[me.id].GetTeam());
+            Assert.Empty(me.charactersInHand);
+            Assert.NotSame(me, game.GetCurrentPlayer());
+        }
+
+        [Fact]
         public void In_placement_a_held_location_is_joined_and_listed_once()
         {
             var game = Begin();

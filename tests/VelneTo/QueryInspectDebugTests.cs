@@ -54,6 +54,14 @@ namespace Tests
             Assert.Contains("The first of the 2 weapons is a cutlass.", seen);
             Assert.Equal("Cheap things the whole team carries: 1.", Text("NarrativeText"));
             var offered = ChoiceLabels();
+            // Seven choices: the row narrows its buttons so that each lies on the 1920 px wide screen, in reach of a pointer.
+            Assert.All(Engine.Find("NarrativeChoices").GetComponentsInChildren<Button>(), b =>
+            {
+                var corners = new Vector3[4];
+                ((RectTransform)b.transform).GetWorldCorners(corners);
+                Assert.InRange(corners[0].x, 0f, corners[2].x);
+                Assert.InRange(corners[2].x, corners[0].x, 1920f);
+            });
             foreach (string matched in new[]
             {
                 "Show a fine blade (weapon, price 5 or more)",

@@ -141,13 +141,30 @@ namespace Tests
         }
 
         [Fact]
+        public void A_selector_in_a_choice_draws_from_the_current_players_crew()
+        {
+            var game = BeginWith("alias_cove", "Explore");
+            Visit(game, "Haunted Cove");
+            Choose("The crew sings a shanty to the ghost");
+            Next();
+
+            // <cook=mate,?>: the mate if the crew holds him, else the choice is left out.
+            Assert.Contains("Anna cooks a fish stew for the ghost", ChoiceLabels());
+            Character cook = Find<InkFlow>().characterAliases.GetCharacter("cook");
+            Assert.Equal("Anna", Label(cook));
+            Assert.Contains(cook, game.GetCurrentPlayer().GetCrew().GetContent());
+            Choose("Anna cooks a fish stew for the ghost");
+            Assert.Equal("The ghost sniffs the pot and smiles for the first time in a hundred years.", Text("NarrativeText"));
+        }
+
+        [Fact]
         public void Job6_an_alias_marked_unavailable_drops_its_choice()
         {
             var game = BeginWith("alias_cove", "Explore");
             Visit(game, "Haunted Cove");
             Choose("Anna draws a blade at the ghost");
             Next();
-            Assert.Equal(new[] { "Anna rows the crew back to the Red Heron" }, ChoiceLabels());
+            Assert.Equal(new[] { "Anna rows the crew back to the Red Heron", "Anna cooks a fish stew for the ghost" }, ChoiceLabels());
         }
 
         [Fact]

@@ -1,11 +1,12 @@
 using System.Linq;
+using Host;
 using VelneTo;
 using Xunit;
 using static Tests.Velneto;
 
 namespace Tests
 {
-    /// <summary>GameSystem.NewGameTurn: the navigation fee, and players with no crew dropping out.</summary>
+    /// <summary>GameSystem.NewGameTurn: the navigation fee, and players with no crew dropping out; the island leave's payment.</summary>
     [Collection("engine")]
     public class TurnRuleTests
     {
@@ -25,6 +26,25 @@ namespace Tests
             Assert.Equal(2, game.turn);
             Assert.Equal(4 - game.settings.navigationFeeAmount, rich.resources);
             Assert.Equal(1, poor.resources);
+        }
+
+        [Fact]
+        public void Leaving_an_island_with_more_than_ten_coins_pays_and_goes_on_to_the_interlude()
+        {
+            var game = Begin();
+            Arrive();
+            foreach (Player p in game.players) { game.SetResources(p, 12); }
+            for (int i = 0; i < 60 && game.currentPhase != GameSystem.GamePhase.INTERLUDE; i++)
+            {
+                Do(HostCommands.Screen().Contains("button Label: Mend the sails") ? "click Mend the sails" : "click End of turn");
+                Do("click ClickCatcher");
+                Do("wait 1");
+            }
+
+            // The gauge's payment feedback reads the cell of the twelfth coin; the island-leave routine then starts the interlude.
+            Assert.Equal(GameSystem.GamePhase.INTERLUDE, game.currentPhase);
+            Do("wait 3");
+            Assert.StartsWith("Night falls on the", Text("NarrativeText"));
         }
 
         [Fact]
