@@ -27,7 +27,7 @@ namespace Host
             var b = go.AddComponent<TGQChoiceButton>();
             b.rectTransform = (RectTransform)go.transform;
             b.canvasGroup = go.AddComponent<CanvasGroup>();
-            b.layoutElement = VelnetoScene.Narrows(go, 520);
+            b.layoutElement = Narrows(go, 520);
             var stack = go.AddComponent<VerticalLayoutGroup>();
             // The box follows the choice's width when the choice row narrows it.
             stack.childControlWidth = true;
@@ -38,7 +38,7 @@ namespace Host
 
             b.boxImage = Img("Box", go.transform, 0, 0, 520, 70, true);
             b.button = b.boxImage.gameObject.AddComponent<Button>();
-            VelnetoScene.Narrows(b.boxImage.gameObject, 520);
+            Narrows(b.boxImage.gameObject, 520);
             var row = b.boxImage.gameObject.AddComponent<HorizontalLayoutGroup>();
             row.childControlWidth = false;
             row.childControlHeight = false;

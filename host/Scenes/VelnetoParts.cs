@@ -112,6 +112,17 @@ namespace Host
 
         public static AnimationCurve Linear() { return new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f)); }
 
+        public const float ChoiceMinWidth = 150;
+
+        /// <summary>A choice's layout element: its width in the story's choice row, down to <see cref="ChoiceMinWidth"/> when the row is full.</summary>
+        public static LayoutElement Narrows(GameObject go, float width)
+        {
+            var e = go.AddComponent<LayoutElement>();
+            e.minWidth = ChoiceMinWidth;
+            e.preferredWidth = width;
+            return e;
+        }
+
         /// <summary>A gauge of count cells, for statName; with rowLength, in rows of that many, the rows past the first drawn only where filled.</summary>
         public static T Gauge<T>(string name, Transform parent, string statName, int count, float x, float y, int rowLength = 0) where T : Component
         {

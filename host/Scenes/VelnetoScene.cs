@@ -374,17 +374,6 @@ namespace Host
             deck.bin = Go("Bin", deck.transform);
         }
 
-        /// <summary>A choice's layout element: its width in the choice row, down to <see cref="ChoiceMinWidth"/> when the row is full.</summary>
-        public static LayoutElement Narrows(GameObject go, float width)
-        {
-            var e = go.GetComponent<LayoutElement>() ?? go.AddComponent<LayoutElement>();
-            e.minWidth = ChoiceMinWidth;
-            e.preferredWidth = width;
-            return e;
-        }
-
-        public const float ChoiceMinWidth = 150;
-
         static void Row(Transform t, float spacing)
         {
             var row = t.gameObject.AddComponent<HorizontalLayoutGroup>();

@@ -28,11 +28,7 @@ namespace Tests
             try
             {
                 // DeckSystem's debug event (the host's pre-build line `event danger_serpent Danger`) fills the island with serpents.
-                VelnetoScene.DebugEventPath = "danger_serpent";
-                VelnetoScene.DebugDeckName = "Danger";
-                GameSystem game;
-                try { game = Begin(); }
-                finally { VelnetoScene.DebugEventPath = null; VelnetoScene.DebugDeckName = null; }
+                var game = BeginWith("danger_serpent", "Danger");
                 Arrive();
 
                 var lost = game.GetCurrentPlayer();

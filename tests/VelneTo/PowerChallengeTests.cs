@@ -15,15 +15,6 @@ namespace Tests
     [Collection("engine")]
     public class PowerChallengeTests
     {
-        /// <summary>Begin with DeckSystem's debug event on (the host's pre-build line <c>event &lt;path&gt; &lt;deck&gt;</c>).</summary>
-        static GameSystem BeginWith(string path, string deck)
-        {
-            VelnetoScene.DebugEventPath = path;
-            VelnetoScene.DebugDeckName = deck;
-            try { return Begin(); }
-            finally { VelnetoScene.DebugEventPath = null; VelnetoScene.DebugDeckName = null; }
-        }
-
         static Power Charges(Player p, PowerType type) => p.powers.Single(w => w.type == type);
 
         static PowerCard Card(PowerType type) => Engine.FindObjectsOfType<PowerCard>().SingleOrDefault(c => c.powerType == type);

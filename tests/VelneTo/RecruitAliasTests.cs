@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using VelneTo;
@@ -15,15 +14,6 @@ namespace Tests
     [Collection("engine")]
     public class RecruitAliasTests
     {
-        /// <summary>One player, the intro skipped, the island flooded with the card at that ink path (DeckSystem's debug event).</summary>
-        static GameSystem BeginWith(string path, string deck)
-        {
-            VelnetoScene.DebugEventPath = path;
-            VelnetoScene.DebugDeckName = deck;
-            try { return Begin(players: 1); }
-            finally { VelnetoScene.DebugEventPath = null; VelnetoScene.DebugDeckName = null; }
-        }
-
         /// <summary>Places Anna on the location, ends the turn and clicks on to the location's first narration.</summary>
         static Location Visit(GameSystem game, string location)
         {
@@ -59,7 +49,7 @@ namespace Tests
         [Fact]
         public void Job3_recruit_cards_on_the_brig_enroll_gain_loose_and_set_recruit_and_leader()
         {
-            var game = BeginWith("recruit_brig", "Recruit");
+            var game = BeginWith("recruit_brig", "Recruit", players: 1);
             Arrive();
             Location brig = game.currentIsland.locations.First(l => l.name == "Pirate Brig");
             // Three recruits from the card's recruit info: random (greenhorn), the smuggler template (veteran), a hidden random one.
@@ -110,7 +100,7 @@ namespace Tests
         [Fact]
         public void Job6_the_cove_binds_aliases_writes_traits_special_values_and_groups_and_hides_an_unavailable_alias()
         {
-            var game = BeginWith("alias_cove", "Explore");
+            var game = BeginWith("alias_cove", "Explore", players: 1);
             Visit(game, "Haunted Cove");
             var aliases = Find<InkFlow>().characterAliases;
             Character ghost = aliases.GetCharacter("ghost");
@@ -143,7 +133,7 @@ namespace Tests
         [Fact]
         public void A_selector_in_a_choice_draws_from_the_current_players_crew()
         {
-            var game = BeginWith("alias_cove", "Explore");
+            var game = BeginWith("alias_cove", "Explore", players: 1);
             Visit(game, "Haunted Cove");
             Choose("The crew sings a shanty to the ghost");
             Next();
@@ -160,7 +150,7 @@ namespace Tests
         [Fact]
         public void Job6_an_alias_marked_unavailable_drops_its_choice()
         {
-            var game = BeginWith("alias_cove", "Explore");
+            var game = BeginWith("alias_cove", "Explore", players: 1);
             Visit(game, "Haunted Cove");
             Choose("Anna draws a blade at the ghost");
             Next();

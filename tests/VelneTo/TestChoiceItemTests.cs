@@ -16,15 +16,6 @@ namespace Tests
     [Collection("engine")]
     public class TestChoiceItemTests
     {
-        /// <summary>Begin with DeckSystem's debug event on (the host's pre-build line <c>event &lt;path&gt; &lt;deck&gt;</c>).</summary>
-        static GameSystem BeginWith(string path, string deck)
-        {
-            VelnetoScene.DebugEventPath = path;
-            VelnetoScene.DebugDeckName = deck;
-            try { return Begin(); }
-            finally { VelnetoScene.DebugEventPath = null; VelnetoScene.DebugDeckName = null; }
-        }
-
         static object Var(string name)
         {
             var story = (Ink.Runtime.Story)typeof(InkFlow).GetField("story", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Find<InkFlow>());

@@ -32,6 +32,13 @@ namespace Tests
             return game;
         }
 
+        /// <summary>Begin with DeckSystem's debug event on: the host's pre-build line <c>event &lt;path&gt; &lt;deck&gt;</c>, which serves that one build.</summary>
+        public static GameSystem BeginWith(string path, string deck, int players = 2)
+        {
+            Do("event " + path + " " + deck);
+            return Begin(players);
+        }
+
         /// <summary>The island shows its name until a click; then the camera comes in and the placement UI fades in.</summary>
         public static void Arrive()
         {
