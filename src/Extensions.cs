@@ -7,10 +7,11 @@ using UnityEngine.UI;
 public static class Extensions
 {
     /// <summary>
-    /// Shared by all scripts, with one entry per lock name. A finished coroutine's entry stays
-    /// until the same name is used again.
+    /// Shared by all scripts, with one entry per lock name: the behaviour that started the
+    /// coroutine, and the coroutine. A finished coroutine's entry stays until the same name is used
+    /// again.
     /// </summary>
-    public static Dictionary<string, Coroutine> processes = new Dictionary<string, Coroutine>();
+    public static Dictionary<string, (MonoBehaviour owner, Coroutine routine)> processes = new Dictionary<string, (MonoBehaviour owner, Coroutine routine)>();
 
     #region Coroutines
 
@@ -22,14 +23,15 @@ public static class Extensions
         // animation on that name running, and lets the Add below never meet a duplicate key.
         if (processes.ContainsKey(lockName))
         {
-            if (processes[lockName] != null)
-                script.StopCoroutine(processes[lockName]);
+            // Only the behaviour that started a coroutine can stop it.
+            if (processes[lockName].routine != null && processes[lockName].owner != null)
+                processes[lockName].owner.StopCoroutine(processes[lockName].routine);
             processes.Remove(lockName);
         }
 
         var result = script.Process(duration, delay, step, curve, args);
 
-        processes.Add(lockName, result);
+        processes.Add(lockName, (script, result));
         return result;
     }
 

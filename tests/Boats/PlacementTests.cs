@@ -89,5 +89,27 @@ namespace Tests
             Assert.Equal(3, second.charactersInHand.Count);
             Assert.Equal(1, game.currentPlayerIndex);
         }
+
+        [Fact]
+        public void A_player_who_passed_gets_no_more_placement_turns()
+        {
+            game.EndOfTurn(0);
+
+            Assert.True(game.TryPlaceCharacters(Table.Group(second.charactersInHand[0]), game.currentIsland.locations[0]));
+
+            Assert.Equal(1, game.currentPlayerIndex);
+            Assert.Equal(Game.GamePhase.PLACEMENT, game.currentPhase);
+        }
+
+        [Fact]
+        public void When_every_player_passes_without_placing_the_next_turn_starts()
+        {
+            game.EndOfTurn(0);
+            game.EndOfTurn(1);
+
+            Assert.Equal(2, game.turn);
+            Assert.Equal(Game.GamePhase.PLACEMENT, game.currentPhase);
+            Assert.Empty(game.resolutionOrder);
+        }
     }
 }

@@ -78,5 +78,24 @@ namespace Tests
             Assert.Equal(1, ended);
             Assert.Equal(-1, game.GetWinnerIndex());
         }
+
+        [Fact]
+        public void A_player_with_no_crew_is_left_out_of_placement_and_placement_ends_without_them()
+        {
+            var game = Table.Build(10, 0, Table.Nothing(),
+                Table.Crew("Out"),
+                Table.Crew("First", Table.Sailor("F1")),
+                Table.Crew("Second", Table.Sailor("S1")));
+            Table.Start();
+            Assert.Equal(1, game.currentPlayerIndex);
+
+            game.TryPlaceCharacters(Table.Group(game.players[1].charactersInHand[0]), game.currentIsland.locations[0]);
+            Assert.Equal(2, game.currentPlayerIndex);
+            game.TryPlaceCharacters(Table.Group(game.players[2].charactersInHand[0]), game.currentIsland.locations[1]);
+
+            // Both locations resolved and the next turn waits on a player with a crew.
+            Assert.Equal((2, Game.GamePhase.PLACEMENT), (game.turn, game.currentPhase));
+            Assert.NotEqual(0, game.currentPlayerIndex);
+        }
     }
 }

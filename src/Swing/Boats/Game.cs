@@ -96,8 +96,9 @@ namespace Swing.Boats
                         c--;
                     }
                 }
-                // A player with no crew is out. Remove does nothing if they were already removed.
-                if (players[i].charactersInHand.Count == 0) { alivePlayers.Remove(players[i]); }
+                // A player with no crew is out, and takes no part in placement. Remove does nothing
+                // if they were already removed.
+                if (players[i].charactersInHand.Count == 0) { alivePlayers.Remove(players[i]); activePlayers.Remove(players[i]); }
             }
             
             // Sampled after fees and removals, before placement.
@@ -280,10 +281,10 @@ namespace Swing.Boats
             // Placement ends once every player has passed or emptied their hand.
             if (activePlayers.Count == 0) { InitResolutionPhase(); return; }
 
-            // Cycles through players and skips a player only when they are neither active nor
-            // alive.
+            // Cycles through players and skips a player who has passed, emptied their hand or is
+            // out.
             do { currentPlayerIndex = (currentPlayerIndex + 1) % players.Length; }
-            while (!activePlayers.Contains(players[currentPlayerIndex]) && !alivePlayers.Contains(players[currentPlayerIndex]));
+            while (!activePlayers.Contains(players[currentPlayerIndex]) || !alivePlayers.Contains(players[currentPlayerIndex]));
             AIUpdate();
         }
 
@@ -298,6 +299,8 @@ namespace Swing.Boats
         {
             currentPhase = GamePhase.RESOLUTION;
             currentResolvingLocationIndex = 0;
+            // With nothing placed there is nothing to resolve, and the next turn starts.
+            if (resolutionOrder.Count == 0) { NewGameTurn(); return; }
             StartResolvingLocation(0);
         }
 

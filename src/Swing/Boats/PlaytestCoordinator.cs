@@ -70,6 +70,8 @@ namespace Swing.Boats {
 		}
 
 		void PrintWinRates() {
+			// No game has ended yet: there is nothing to print.
+			if (gameResults.Count == 0) return;
 			int[] wins = new int[game.players.Length];
 			int a = 0;
 			for (int i = 0;i < gameResults.Count;i++) {

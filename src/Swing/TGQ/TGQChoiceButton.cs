@@ -34,19 +34,24 @@ namespace Swing.TGQ
 
         RectOffset boxDefaultPadding;
         RectOffset defaultPadding;
+        float boxDefaultSpacing;
+        float defaultSpacing;
 
         System.Action onClickChoiceButton;
         System.Action onClickObjectButton;
 
         /// <summary>
         /// Call after choice is assigned: the text, head sprite and click wiring all read it, and
-        /// the default paddings are copied here so TurnBackToChoiceText can restore them later.
+        /// the default paddings and spacings are copied here so TurnBackToChoiceText can restore
+        /// them later.
         /// </summary>
         public void Init(System.Action _onClickChoiceButton, System.Action _onClickObjectButton = null)
         {
             // A copy is taken because TurnToNormalText zeroes the live padding values in place.
             boxDefaultPadding = new RectOffset(this.boxLayoutGroup.padding.left, this.boxLayoutGroup.padding.right, this.boxLayoutGroup.padding.top, this.boxLayoutGroup.padding.bottom);
             defaultPadding = new RectOffset(this.hvLayoutGroup.padding.left, this.hvLayoutGroup.padding.right, this.hvLayoutGroup.padding.top, this.hvLayoutGroup.padding.bottom);
+            boxDefaultSpacing = boxLayoutGroup.spacing;
+            defaultSpacing = hvLayoutGroup.spacing;
             text.text = choice.text;
             onClickChoiceButton = _onClickChoiceButton;
             onClickObjectButton = _onClickObjectButton;
@@ -294,16 +299,16 @@ namespace Swing.TGQ
         [ContextMenu("Turn back to choice text")]
         public void TurnBackToChoiceText()
         {
-            // Spacing is not restored here, so spacing values zeroed by TurnToNormalText stay at
-            // 0.
             boxLayoutGroup.padding.top = boxDefaultPadding.top;
             boxLayoutGroup.padding.bottom = boxDefaultPadding.bottom;
             boxLayoutGroup.padding.left = boxDefaultPadding.left;
             boxLayoutGroup.padding.right = boxDefaultPadding.right;
+            boxLayoutGroup.spacing = boxDefaultSpacing;
             hvLayoutGroup.padding.top = defaultPadding.top;
             hvLayoutGroup.padding.bottom = defaultPadding.bottom;
             hvLayoutGroup.padding.left = defaultPadding.left;
             hvLayoutGroup.padding.right = defaultPadding.right;
+            hvLayoutGroup.spacing = defaultSpacing;
             boxImage.color = Color.white;
             if (headImage)
             {

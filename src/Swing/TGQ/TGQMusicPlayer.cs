@@ -211,7 +211,8 @@ namespace Swing.TGQ
 
         private void Update()
         {
-            if(Input.GetKeyDown(KeyCode.M))
+            // The debug switch needs a track already playing to sync on.
+            if(playing && Input.GetKeyDown(KeyCode.M))
             {
                 debugBool = !debugBool;
                 SwitchTrack(musicTracks[debugBool?1:0],0);
