@@ -170,8 +170,9 @@ public class BoatsTextDisplayer : TextDisplayer
 						cButton.button.onClick.AddListener(() =>
 						{
 							choice.chooseCallback.Invoke();
-							// Removing every button after a pick means a choice can be made only
-							// once.
+							// Removing every button (and the fallback list) after a pick means a
+							// choice can be made only once.
+							choices = null;
 							RemoveAllChildren(narrativeChoices);
 						});
 					}
@@ -181,7 +182,7 @@ public class BoatsTextDisplayer : TextDisplayer
 						// object (objectChooseCallback) and then choose.
 						Swing.TGQ.TGQChoiceButton oButton = Instantiate(objectChoicePrefab, narrativeChoices, false);
 						oButton.choice = choice;
-						oButton.Init(() => onUITaskCallback(oButton.ToggleInventoryInsert()), () => RemoveAllChildren(narrativeChoices));
+						oButton.Init(() => onUITaskCallback(oButton.ToggleInventoryInsert()), () => { choices = null; RemoveAllChildren(narrativeChoices); });
 					}
 					else
 					{
@@ -190,6 +191,7 @@ public class BoatsTextDisplayer : TextDisplayer
 						button.onClick.AddListener(() =>
 						{
 							choice.chooseCallback.Invoke();
+							choices = null;
 							RemoveAllChildren(narrativeChoices);
 						});
 

@@ -68,6 +68,7 @@ namespace VelneTo
             }
             else if (_temp)
             {
+                characterData.Remove(outCharacter);
                 if (!characterData.Contains(_character))
                     characterData.Add(_character);
                 store[_alias] = _character;
@@ -79,9 +80,11 @@ namespace VelneTo
         public void UseCharacter(string _alias, int _id)
         {
             var character = UniqueObject<DataElement>.FindById<Character>(_id);
-            // An existing temporary alias is rebound without updating the serialized lists.
+            // An existing temporary alias is rebound, and the serialized list follows.
             if (characters.ContainsKey(_alias))
             {
+                characterData.Remove(characters[_alias]);
+                characterData.Add(character);
                 characters[_alias] = character;
             }
             else

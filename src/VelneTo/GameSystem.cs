@@ -796,6 +796,13 @@ namespace VelneTo
         {
             currentPhase = GamePhase.COMBAT;
 
+            // Nobody may place during combat; losers earn actions back one at a time while their
+            // characters are returned to hand.
+            foreach (Player p in alivePlayers)
+            {
+                p.actions = 0;
+            }
+
             currentResolvingLocationIndex = 0;
             if (resolutionOrder.Count > 0)
             { ResolveCombat(currentResolvingLocationIndex); }
@@ -806,13 +813,6 @@ namespace VelneTo
         {
             Debug.Log("ResolveCombat");
             Location location = resolutionOrder[locationIndex];
-
-            // Nobody may place during combat; losers earn actions back one at a time while their
-            // characters are returned to hand.
-            foreach (Player p in activePlayers)
-            {
-                p.actions = 0;
-            }
 
             // Gather the teams
             Dictionary<Player, Team> teams = new Dictionary<Player, Team>();
@@ -1245,7 +1245,7 @@ namespace VelneTo
             {
                 // The introEvent handler returns the player whose crew is narrated, and that
                 // player becomes current; a null player leaves the current player unchanged.
-                introEvent(out Player p);
+                playedLastIntro = introEvent(out Player p);
                 if (p != null)
                 {
                     currentCharacters = p.GetCrew().GetContent().ConvertAll(a => a as Character);

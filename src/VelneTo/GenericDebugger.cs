@@ -21,11 +21,11 @@ namespace VelneTo
         Story story;
         bool initialized = false;
 
-        public StackTraceLogType logStackTrace = StackTraceLogType.None;
+        public StackTraceLogType logStackTrace = StackTraceLogType.ScriptOnly;
 
         private void Awake()
         {
-            Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.ScriptOnly);
+            Application.SetStackTraceLogType(LogType.Log, logStackTrace);
         }
 
         public void Init(Story _story)

@@ -676,10 +676,10 @@ namespace VelneTo
 
         void AddTextTask(Task txtTask)
         {
-            // Each new task is put at the front, and the task that was at the front before waits
-            // for it. Tasks therefore run in the order they were added: text first, then choices.
+            // Each new task is put at the front, and it waits for the task that was at the front
+            // before. Tasks therefore run in the order they were added: text first, then choices.
             if (txtDisplayTasks.Count > 0)
-                txtDisplayTasks[0].WaitFor(txtTask);
+                txtTask.WaitFor(txtDisplayTasks[0]);
             txtDisplayTasks.Insert(0, txtTask);
         }
 

@@ -350,13 +350,13 @@ namespace VelneTo
         public static bool ParseTimeInfo(string _text, out float _timeSpan, out string _visibleText)
         {
             // Only text starting with "(" and containing "')" is timed. "(1.5')" gives 1.5
-            // seconds. The visible text is returned unchanged, including the timing prefix.
+            // seconds. The visible text is what follows the timing prefix.
             if (_text.StartsWith("("))
             {
                 int endIndex = _text.IndexOf("')");
                 if (endIndex > 0 && float.TryParse(_text.Substring(1, endIndex - 1), out _timeSpan))
                 {
-                    _visibleText = _text;
+                    _visibleText = _text.Substring(endIndex + 2).TrimStart();
                     return true;
                 }
             }

@@ -105,7 +105,8 @@ namespace VelneTo {
 		}
 
 		/// <summary>
-		/// With no earlier transforms, the candidate is accepted without the viewport checks.
+		/// The candidate must keep its distance from every earlier transform still alive, and pass
+		/// the viewport checks even when there is none.
 		/// </summary>
 		bool VerifyPosition(Vector3 pos, List<Transform> previousPos) {
 			for (int i = 0; i < previousPos.Count; i++) {
@@ -121,18 +122,18 @@ namespace VelneTo {
 					return false;
 				}
 
-				// Rejects positions outside the side margins, below the bottom margin, behind the
-				// camera, or under MinTopHeight in pixels.
-				var v = Camera.main.WorldToViewportPoint(pos);
-				if (v.x < viewportMarginX
-					|| v.x > (1-viewportMarginX)
-					|| v.y < viewportMarginY
-					|| v.z < 0
-					|| Camera.main.WorldToScreenPoint(pos).y < MinTopHeight) {
-					// hors champs
-					return false;
-				}
+			}
 
+			// Rejects positions outside the side margins, below the bottom margin, behind the
+			// camera, or under MinTopHeight in pixels.
+			var v = Camera.main.WorldToViewportPoint(pos);
+			if (v.x < viewportMarginX
+				|| v.x > (1-viewportMarginX)
+				|| v.y < viewportMarginY
+				|| v.z < 0
+				|| Camera.main.WorldToScreenPoint(pos).y < MinTopHeight) {
+				// hors champs
+				return false;
 			}
 
 			return true;

@@ -503,8 +503,9 @@ namespace VelneTo
 				{
 					if (choiceTests.Contains(possibleChoices[0].test))//One pick per choice
 					{
-						// With duplicate expressions IndexOf always returns the first slot.
+						// A taken slot is cleared, so a duplicate expression gets the next slot.
 						int testIndex = originalChoice.IndexOf(possibleChoices[0].test);
+						originalChoice[testIndex] = null;
 						story.variablesState[InkFlow.INKVAR_CHOICE_ISVALID[testIndex]] = true;
 						story.variablesState[InkFlow.INKVAR_CHOICE_CHAR_ID[testIndex]] = possibleChoices[0].character.id;
 						story.variablesState[InkFlow.INKVAR_CHOICE_CHAR[testIndex]] = AttributeDatabase.GetAttributeValueFromPath(possibleChoices[0].character.id, "label");

@@ -49,7 +49,13 @@ namespace VelneTo
         {
             for(int i = 0; i < pendingTasks.Count; i++)
             {
+                Task task = pendingTasks[i];
                 UpdatePendingSingleTask(i);
+                // A started task leaves the list, so the next one slid into i.
+                if(!pendingTasks.Contains(task))
+                {
+                    i--;
+                }
             }
         }
 

@@ -130,6 +130,22 @@ namespace Tests
             Assert.Equal(new[] { "itm_cutlass" }, objectChoice.objectOptions.Select(o => o.name));
         }
 
+        [Fact]
+        public void A_choice_with_a_timing_prefix_shows_its_text_without_the_prefix()
+        {
+            Engine.Reset();
+            var reader = TgqScene.Build();
+            var story = new Story(File.ReadAllText(TgqScene.StoryPath));
+            while (story.canContinue) { story.Continue(); }
+            Choice choice = story.currentChoices[1];
+            choice.text = "(2.5') Wait for the evening tide";
+
+            var args = new object[] { new List<Choice> { choice }, null };
+            var shown = ((List<ELRIVIOChoice>)typeof(GameflowManager).GetMethod("ExtractInkChoices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reader, args)).Single();
+
+            Assert.Equal(("Wait for the evening tide", 2.5f), (shown.text, shown.timeSpan));
+        }
+
         // ------------------------------------------------------------------ InkParser
 
         [Fact]

@@ -52,5 +52,34 @@ namespace Tests
             Assert.Same(first, cove.GetTeam().Single().player);
             Assert.Equal(2, second.charactersInHand.Count);
         }
+
+        [Fact]
+        public void Actions_won_back_by_a_loser_outlast_the_next_combat()
+        {
+            var game = Begin();
+            var cove = Plain(game);
+            var bay = Plain(game, cove);
+            // Each player puts a strong character on one location and a weak one on the other.
+            var a = game.GetCurrentPlayer();
+            SetStat(a.charactersInHand[0], "strength", 9);
+            SetStat(a.charactersInHand[1], "strength", 1);
+            Place(game, cove, a.charactersInHand[0]);
+            Place(game, bay, a.charactersInHand[0]);
+            var b = game.GetCurrentPlayer();
+            Assert.NotSame(a, b);
+            SetStat(b.charactersInHand[0], "strength", 1);
+            SetStat(b.charactersInHand[1], "strength", 9);
+            Place(game, cove, b.charactersInHand[0]);
+            Place(game, bay, b.charactersInHand[0]);
+            Assert.Equal(GameSystem.GamePhase.COMBAT, game.currentPhase);
+
+            // The second player loses at the cove, the first at the bay: one action back each.
+            game.ResolveCombatWithAttribute("strength");
+            game.NextCombat();
+            Assert.Same(bay, game.GetCurrentLocation());
+            game.ResolveCombatWithAttribute("strength");
+
+            Assert.Equal((1, 1), (a.actions, b.actions));
+        }
     }
 }

@@ -71,6 +71,8 @@ namespace Tests
             Assert.Contains("button Label: Anna lifts the anchor stone", trials);
             Assert.Contains("button Label: " + Label(mate) + " wins the dice game", trials);
             Assert.DoesNotContain("riddle", trials);
+            // The choices are shown after the line, so the line's start does not drop them from the IMGUI fallback.
+            Assert.Contains("gui [Anna lifts the anchor stone]", trials);
             Assert.Equal(("Anna", anna.id, true), (Var("A"), Var("A_ID"), Var("CHOICE_A")));
             Assert.Equal((Label(mate), mate.id, true), (Var("B"), Var("B_ID"), Var("CHOICE_B")));
 
