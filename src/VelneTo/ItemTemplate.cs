@@ -445,8 +445,8 @@ namespace VelneTo
         /// <summary>
         /// Rewrites bare attribute names in a condition expression into ItemHelper property reads,
         /// so the expression can be evaluated against queriedItem. Matching is plain substring
-        /// replacement with no word boundaries, and each Replace runs on the text left by the
-        /// replaces before it.
+        /// replacement, and each Replace runs on the text left by the replaces before it; the names
+        /// found inside a longer one (human, label, liquid, magnet) match whole words only.
         /// </summary>
         public static string CleanExpression(string s)
         {
@@ -478,18 +478,18 @@ namespace VelneTo
             sb.Replace("grammar_theArticle", "ItemHelper.grammar_theArticle");         
             sb.Replace("grammar_thisArticle", "ItemHelper.grammar_thisArticle");         
             sb.Replace("hallucinogen", "ItemHelper.hallucinogen");         
-            sb.Replace("human", "ItemHelper.human");         
+            QueryHelper.ReplaceWord(sb, "human", "ItemHelper.human");         
             sb.Replace("human_made", "ItemHelper.human_made");         
             sb.Replace("illegal", "ItemHelper.illegal");         
             sb.Replace("internal_ownerId", "ItemHelper.internal_ownerId");         
             sb.Replace("key_shape", "ItemHelper.key_shape");         
             sb.Replace("kitchen_tool", "ItemHelper.kitchen_tool");         
-            sb.Replace("label", "ItemHelper.label");         
+            QueryHelper.ReplaceWord(sb, "label", "ItemHelper.label");         
             sb.Replace("label_true", "ItemHelper.label_true");         
-            sb.Replace("liquid", "ItemHelper.liquid");         
+            QueryHelper.ReplaceWord(sb, "liquid", "ItemHelper.liquid");         
             sb.Replace("liquid_container", "ItemHelper.liquid_container");         
             sb.Replace("magic", "ItemHelper.magic");         
-            sb.Replace("magnet", "ItemHelper.magnet");         
+            QueryHelper.ReplaceWord(sb, "magnet", "ItemHelper.magnet");         
             sb.Replace("mechanic_tool", "ItemHelper.mechanic_tool");         
             sb.Replace("medicine", "ItemHelper.medicine");         
             sb.Replace("metallic", "ItemHelper.metallic");         

@@ -77,15 +77,15 @@ namespace VelneTo
         }
 
         /// <summary>
-        /// Same plain substring rewrite as ItemHelper.CleanExpression, limited to the three
-        /// location attributes.
+        /// Same substring rewrite as ItemHelper.CleanExpression, limited to the three location
+        /// attributes; label matches whole words only, so that label_true is qualified once.
         /// </summary>
         public static string CleanExpression(string s)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder(s);
 
             // string substitution for each expression (label, label_true, template)
-            sb.Replace("label", "LocationHelper.label");         
+            QueryHelper.ReplaceWord(sb, "label", "LocationHelper.label");         
             sb.Replace("label_true", "LocationHelper.label_true");         
             sb.Replace("template", "LocationHelper.template");         
 

@@ -85,8 +85,9 @@ namespace VelneTo
 				for (int i = 0; i < requests.Length; i++)
 				{ 					
 					// The first operator key found in the term wins, so dictionary order decides
-					// between overlapping keys such as "=" and "!=". Note s is not reset per term,
-					// so a term with no operator reuses the previous term's operator.
+					// between overlapping keys such as "=" and "!=". s is reset per term, so a term
+					// with no operator compares with "=".
+					s = null;
 					foreach (KeyValuePair<string, Comparator> compareOp in ComparatorsOp.comparators)
 					{
 						if (requests[i].Contains(compareOp.Key))
@@ -145,7 +146,7 @@ namespace VelneTo
 		{
 			int id = 0;
 			results = new List<AttributeDatabase>();
-			List<DataElement> content = _location.GetContent();
+			List<DataElement> content = _location != null ? _location.GetContent() : null;
 
 			if (content == null)
 			{
@@ -182,7 +183,7 @@ namespace VelneTo
 			int id;
 
 
-			List<Database> databases = _location.GetContent().ConvertAll<Database>(a=>(a as AttributeDatabase).GetElementFromPath(_relativePath) as Database);
+			List<Database> databases = (_location.GetContent() ?? new List<DataElement>()).ConvertAll<Database>(a=>(a as AttributeDatabase).GetElementFromPath(_relativePath) as Database);
 
 			for (int i = 0; i < databases.Count; i++)
 			{
@@ -308,14 +309,15 @@ namespace VelneTo
 						currentList.Add(attrib);
 					}
 
-					// With the Different comparator the element is only removed when an earlier
-					// term already built a result; as a first term it leaves the result unset.
+					// With the Different comparator the element is removed from the result; as a
+					// first term it is removed from every element of the location.
 					if (request.comparator == ComparatorsOp.Different)
 					{
-						if (result != null)
+						if (result == null)
 						{
-							result.Remove(attrib);
+							result = QueryAttribute(_location, string.Empty, ALL_TAG, null);
 						}							
+						result.Remove(attrib);
 					}
 
 					else
@@ -345,6 +347,11 @@ namespace VelneTo
 				}				
 			}	
 
+			// With no filter term every element of the location matches.
+			if (result == null)
+			{
+				result = QueryAttribute(_location, string.Empty, ALL_TAG, null);
+			}
 			// Distractors are only added when the filters matched at least one item. Example: 3
 			// matches and "inappropriate=2" give 5 items, 2 of them also listed in
 			// _inappropriateResults.
@@ -395,6 +402,7 @@ namespace VelneTo
 					}
 
 					object attribute = element.GetValueFromPath(ATTRIBUTE_PATH + _path);
+					object value = _value;
 					if (attribute != null)
 					{
 						// A string value from the request is converted to the attribute's type
@@ -404,22 +412,22 @@ namespace VelneTo
 						{
 							if (attribute is float)
 							{
-								_value = float.Parse(_value as string);
+								value = float.Parse(_value as string);
 							}
 							else if (attribute is int)
 							{
-								_value = int.Parse(_value as string);
+								value = int.Parse(_value as string);
 							}
 							else if (attribute is bool)
 							{
 								float floatResult;
 								if (float.TryParse(_value as string, out floatResult))
 								{
-									_value = floatResult > 0;
+									value = floatResult > 0;
 								}
 								else
 								{
-									_value = bool.Parse(_value as string);
+									value = bool.Parse(_value as string);
 								}
 									
 							}
@@ -444,10 +452,9 @@ namespace VelneTo
 							}
 						}			
 
-						// _value is reassigned inside the loop, so after the first element is
-						// converted later elements compare against the converted value, not the
-						// original string.
-						if (_comparator(attribute, _value))
+						// value is converted for each element from the original _value, so elements
+						// storing the attribute with different types each compare in their own type.
+						if (_comparator(attribute, value))
 						{
 							result.Add(element);
 						}
@@ -462,9 +469,9 @@ namespace VelneTo
 				}
 				return result;
 			}
-			catch
+			catch (Exception e)
 			{
-				throw new Exception("Unvalid query : Attribute " + _path + " with Value " + _value.ToString());	
+				throw new Exception("Unvalid query : Attribute " + _path + " with Value " + _value.ToString(), e);	
 			}	
 		}			
 

@@ -2,6 +2,7 @@ using GameDevWare.Dynamic.Expressions;
 using GameDevWare.Dynamic.Expressions.CSharp;
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace VelneTo
@@ -75,19 +76,21 @@ namespace VelneTo
             bool boolResult = typeof(T) == typeof(bool);
 
             var editDist = new System.Text.StringBuilder(expression);
-            editDist.Replace("&", "&&"); // patch for '&'
+            editDist.Replace("&&", "&").Replace("&", "&&"); // patch for '&', written once or twice
             // Two-character comparisons are parked as ">>", "<<" and "!!" so the '=' to '==' pass
-            // skips them, then restored. For example, "age=35&str>=2" becomes "age==35&&str>=2".
+            // skips them, then restored. For example, "age=35&str>=2" becomes "age==35&&str>=2";
+            // "==" is first brought back to "=" so that it is not doubled again.
             editDist.Replace(">=", ">>");
             editDist.Replace("<=", "<<");
             editDist.Replace("!=", "!!");
-            editDist.Replace("=", "==");
+            editDist.Replace("==", "=").Replace("=", "==");
             editDist.Replace(">>", ">=");
             editDist.Replace("<<", "<=");
             editDist.Replace("!!", "!=");
-            // Every occurrence of "id" is replaced with the target's id.
-            editDist.Replace("id", id);
-            editDist.Replace("all", "true");
+            // The word "id" is replaced with the target's id, the word "all" with true; names
+            // that only hold these letters (width, tall) stay.
+            ReplaceWord(editDist, "id", id);
+            ReplaceWord(editDist, "all", "true");
             expression = editDist.ToString();
 
             // Operands are split out by the separators. Numbers and boolean literals stay, and
@@ -105,7 +108,7 @@ namespace VelneTo
                 // A Trait counts as present, so it becomes true. A missing attribute becomes
                 // false.
                 if (val is Trait) { val = "true"; }
-                editDist.Replace(token, val == null ? "false" : val.ToString());
+                ReplaceWord(editDist, token, val == null ? "false" : val.ToString());
             }
 
             editDist.Replace("True", "true");
@@ -118,6 +121,15 @@ namespace VelneTo
             }
 
             return editDist.ToString();
+        }
+
+        /// <summary>
+        /// Replaces _word in _text only where it stands whole, not inside a longer name or path.
+        /// </summary>
+        public static void ReplaceWord(System.Text.StringBuilder _text, string _word, string _value)
+        {
+            string replaced = Regex.Replace(_text.ToString(), @"(?<![\w.])" + Regex.Escape(_word) + @"(?![\w.])", m => _value);
+            _text.Clear().Append(replaced);
         }
     }
 }

@@ -200,11 +200,11 @@ namespace Tests
         }
 
         [Fact]
-        public void A_term_without_an_operator_takes_the_previous_terms_operator()
+        public void A_term_without_an_operator_is_a_check_against_true_whatever_the_term_before_it()
         {
-            // "price>=5&weapon" reads "weapon" with ">=", which cannot compare booleans.
             Assert.Equal(new[] { "cutlass" }, Query("weapon&price>=5"));
-            Assert.Throws<Exception>(() => Query("price>=5&weapon"));
+            Assert.Equal(new[] { "cutlass" }, Query("price>=5&weapon"));
+            Assert.Equal(new[] { "cutlass" }, Query("price!=8&weapon"));
         }
 
         [Fact]
@@ -231,6 +231,47 @@ namespace Tests
             Assert.Equal(new[] { "oar", "rum" }, Query("price<7&request=" + Queries.NewQuery(bag, "human_made=false", out count)));
             Assert.Equal(new[] { "spyglass" }, Query("request=" + costly + "&id=" + things["spyglass"].id));
             Assert.Equal(new[] { "cutlass", "gold_idol" }, Query("request=" + costly + "&id!=" + things["spyglass"].id));
+        }
+
+        [Fact]
+        public void A_request_without_a_filter_before_an_id_inequality_or_distractors_starts_from_every_item()
+        {
+            string notSpyglass = "id!=" + things["spyglass"].id;
+            Assert.Equal(new[] { "cutlass", "gold_idol", "oar", "rum" }, Query(notSpyglass));
+            Assert.Equal(new[] { "cutlass", "gold_idol" }, Query(notSpyglass + "&price>5"));
+            Queries.NewQuery_Advanced(bag, "inappropriate=2", out List<AttributeDatabase> results, out List<AttributeDatabase> wrong);
+            Assert.Equal(5, results.Count);
+            Assert.Empty(wrong);
+        }
+
+        List<string> Smart(string request)
+        {
+            Queries.SmartQuery(bag, request, out List<AttributeDatabase> results);
+            return Names(results);
+        }
+
+        [Fact]
+        public void A_smart_query_keeps_doubled_operators_and_whole_names_that_hold_id_all_or_a_shorter_name()
+        {
+            Assert.Equal(new[] { "cutlass" }, Smart("weapon&&price>5"));
+            Assert.Equal(new[] { "cutlass" }, Smart("price==6"));
+            Assert.Equal(new[] { "rum" }, Smart("liquid_container"));
+            Assert.Equal(new[] { "cutlass", "gold_idol" }, Smart("metallic"));
+            Assert.Equal(new[] { "cutlass", "spyglass" }, Smart("!human&human_made"));
+        }
+
+        [Fact]
+        public void A_group_query_passes_over_an_empty_group_and_members_without_the_sub_path()
+        {
+            var crew = new EnumerableDatabase("crew");
+            Queries.NewGroupQuery(crew, "weapon", "inventory", out List<AttributeDatabase> found, out List<AttributeDatabase> _);
+            Assert.Empty(found);
+            var inventory = new EnumerableDatabase("inventory");
+            inventory.AddInstance(things["cutlass"]);
+            crew.AddInstance(new Character("anna", new List<DataElement> { inventory }, ScriptableObject.CreateInstance<CharacterTemplate>(), false));
+            crew.AddInstance(things["oar"]);
+            Queries.NewGroupQuery(crew, "weapon", "inventory", out found, out List<AttributeDatabase> _);
+            Assert.Equal(new[] { "cutlass" }, Names(found));
         }
     }
 }
