@@ -234,7 +234,7 @@ namespace Host
             if (target.Count == 0) { Console.WriteLine("no object: " + names[1]); }
             else
             {
-                // Straight onto the target, as a quick hand would: the game keeps the first location it hovers.
+                // Straight onto the target, as a quick hand would.
                 Input.SetMouse(ScreenPoint(target[0]));
                 Frame();
                 Frame();

@@ -96,6 +96,7 @@ public class AudioManager : MonoBehaviour
 	{
 		int id;
 		AudioSource source = GetNewSource(out id);
+		StopAllFadeOperations(id);
 
 		try
 		{
@@ -120,8 +121,8 @@ public class AudioManager : MonoBehaviour
 		int id;
 		AudioSource source = GetNewSource(out id);
 
-		// Cancels fades still running on a reused source, so an old fade-out cannot lower the new
-		// sound.
+		// Cancels fades and a pending stop still running on a reused source, so an old fade-out
+		// cannot lower or stop the new sound.
 		StopAllFadeOperations(id);
 
 		source.loop = loop;
@@ -149,14 +150,15 @@ public class AudioManager : MonoBehaviour
 		fadeOperations[id].Add(
 			this.Process(duration, 0, (i, j) =>
 			{
-				// Multiplies the current volume each step, so the fade compounds on itself rather
-				// than following a straight line.
-				sources[id].volume = (1.0f - i) * sources[id].volume;
+				// Scales the volume captured at the stop each step, so the fade follows a straight
+				// line down to 0.
+				sources[id].volume = (1.0f - i) * sVol;
 			})
 		);
 
-		// Stops playback after the fade, leaving the source free for GetNewSource.
-		this.Schedule(sources[id].Stop, duration);
+		// Stops playback after the fade, leaving the source free for GetNewSource; kept with the
+		// fades, so a new sound on this source cancels it.
+		fadeOperations[id].Add(this.Schedule(sources[id].Stop, duration));
 	}
 
 	void StopAllFadeOperations(int sourceId)

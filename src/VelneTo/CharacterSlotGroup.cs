@@ -57,7 +57,7 @@ namespace VelneTo
             Character ch = card.character;
 
             int foundSimilar = 0;
-            int similarSlotIndex = 0;
+            int similarSlotIndex = charCount;
             for (int i = 0; i < slottedCards.Length; i++)
             {
                 if (slottedCards[i].Count > 0)
@@ -75,8 +75,8 @@ namespace VelneTo
                     }
                 }
             }
-            // No slot of this player exists yet, so a new slot is opened and the player is
-            // recorded as present.
+            // No slot of this player exists yet, so a new slot is opened at similarSlotIndex
+            // (charCount) and the player is recorded as present.
             if (foundSimilar == 0)
             {
                 card.rectTransform.SetParent(slots[charCount].rectTransform);
@@ -95,9 +95,9 @@ namespace VelneTo
                 }
             }
 
-            // The last opened slot is shifted by stackOffset times the stack size plus one, using
-            // the position saved in Init.
-            slots[charCount - 1].rectTransform.anchoredPosition = basePositions[charCount - 1] + stackOffset * (foundSimilar + 1);
+            // The slot that received the card is shifted by stackOffset times the stack size plus
+            // one, using the position saved in Init.
+            slots[similarSlotIndex].rectTransform.anchoredPosition = basePositions[similarSlotIndex] + stackOffset * (foundSimilar + 1);
 
             card.rectTransform.eulerAngles = Vector3.zero;
             card.rectTransform.SetPivot(Vector2.one * 0.5f);
@@ -142,11 +142,11 @@ namespace VelneTo
                     }
                 }
                 // After an emptied slot, each following list is copied down from the next index,
-                // keeping the cards' on-screen positions while reparenting.
-                if (removePlayer
-                && i < slottedCards.Length - 1)
+                // keeping the cards' on-screen positions while reparenting; the last list is left
+                // empty.
+                if (removePlayer)
                 {
-                    slottedCards[i] = new List<CharacterCard>(slottedCards[i + 1]);
+                    slottedCards[i] = i < slottedCards.Length - 1 ? new List<CharacterCard>(slottedCards[i + 1]) : new List<CharacterCard>();
                     if (slottedCards[i].Count > 0)
                     {
                         foreach (CharacterCard c in slottedCards[i])
@@ -160,8 +160,9 @@ namespace VelneTo
             }
 
             // charCount shrinks only when a whole slot was freed, not when one card of a stack
-            // leaves.
+            // leaves. The location stays occupied only while a card with an owning player is left.
             if (removePlayer) charCount--;
+            occupied = presentPlayers.Exists(p => p != null);
 
             RefreshSlots();
         }

@@ -84,7 +84,8 @@ public class ChoiceButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 
 		yield return p;
 
-		// After the reveal, swaps to the shared fixed material.
+		// After the reveal, swaps to the shared fixed material and destroys this button's copy.
+		Destroy(text.material);
 		text.material = fixedMaterial;
 	}
 

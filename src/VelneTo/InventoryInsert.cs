@@ -57,9 +57,9 @@ namespace VelneTo
         /// </summary>
         public void Init()
         {
-            // One shift step per eight objects: 17 objects give a maximum shift of 2, and 7 give
-            // 0.
-            maxColumnShift = Mathf.FloorToInt(objectCount/8f);
+            // One shift step per eight objects past the first eight: 17 objects give a maximum
+            // shift of 2, and 8 give 0.
+            maxColumnShift = Mathf.Max(0, Mathf.CeilToInt(objectCount/8f) - 1);
             scroll.horizontalNormalizedPosition = 0;
             UpdateArrowButtons();
 

@@ -30,9 +30,9 @@ namespace VelneTo
             // Eases toward 1 while hovered or selected, and toward 0 otherwise.
             bloating = Toolkit.Damp(bloating, (hovering || selected) ? 1 : 0f, 0.999f, Time.deltaTime * 10f);
 
-            // Redrawing stops once nearly settled, so the last frame can leave a small leftover
-            // scale.
-            if (bloating > 0.05f)
+            // Redrawing goes on while growing or until the scale is back to 1, then stops once
+            // settled at rest.
+            if (bloating > 0.05f || transform.localScale.x > 1f)
             {
                 UpdateGraphics();
             }

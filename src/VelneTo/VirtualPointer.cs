@@ -97,8 +97,9 @@ namespace VelneTo {
 				if (locationUI) {
 					locationUIFound = true;
 
-					// Enter fires only when nothing is hovered yet.
-					if (!hoveredLocationUI) {
+					// Enter fires only when the hovered location changes, after the previous one's exit.
+					if (hoveredLocationUI != locationUI) {
+						if (hoveredLocationUI) ui.LocationUIExit(hoveredLocationUI);
 						hoveredLocationUI = locationUI;
 						ui.LocationUIEnter(hoveredLocationUI);
 					}
@@ -111,6 +112,7 @@ namespace VelneTo {
 				foreach (RaycastResult result in raycastGizmos) {
 					var slotGroup = result.gameObject.GetComponentInParent<CharacterSlotGroup>();
 					if (slotGroup) {
+						if (hoveredLocationUI && hoveredLocationUI != slotGroup.locationUI) ui.LocationUIExit(hoveredLocationUI);
 						ui.LocationUIEnter(slotGroup.locationUI);
 						hoveredLocationUI = slotGroup.locationUI;
 						locationUIFound = true;

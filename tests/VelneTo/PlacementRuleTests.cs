@@ -69,6 +69,37 @@ namespace Tests
             Assert.Single(game.resolutionOrder, cove);
         }
 
+        /// <summary>A screen point on the location's marker above its slots, where only the 2D ray finds the location.</summary>
+        static Vector3 Above(Location l)
+        {
+            Bounds b = l.locationUI.GetComponentInChildren<SpriteRenderer>().bounds;
+            Vector3 p = Camera.main.WorldToScreenPoint(b.center + new Vector3(0, b.extents.y * 0.8f, 0));
+            return new Vector3(p.x, p.y, 0);
+        }
+
+        [Fact]
+        public void A_card_carried_over_one_location_straight_onto_another_is_placed_on_the_second()
+        {
+            var game = Begin();
+            Arrive();
+            var me = game.GetCurrentPlayer();
+            var cove = Plain(game);
+            var bay = Plain(game, cove);
+            var sailor = me.charactersInHand[0];
+            Do("mouse " + Label(sailor));
+            Do("press");
+            Do("frames 8");
+            // From the bay's marker straight onto the cove's, one frame on each.
+            Input.SetMouse(Above(bay));
+            Do("frames 1");
+            Input.SetMouse(Above(cove));
+            Do("frames 1");
+            Do("release");
+
+            Assert.Contains(sailor, cove.GetTeam());
+            Assert.True(bay.GetTeam() == null || bay.GetTeam().Count == 0);
+        }
+
         [Fact]
         public void In_the_replacement_round_only_an_empty_location_without_challenge_or_ones_own_takes_a_crew()
         {
