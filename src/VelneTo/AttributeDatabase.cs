@@ -86,16 +86,20 @@ namespace VelneTo
             {
                 if (obj is AttributeDatabase)
                 {
-                    // A missing segment gives null here, and reading its value then throws.
+                    // A missing segment gives null here: nothing is set and an error comes back.
                     DataElement enteredElt = ((AttributeDatabase)obj).GetElementFromPath(_path);
+                    if (enteredElt == null)
+                    {
+                        return "ERROR_NOT_FOUND";
+                    }
                     // Deal with primitive types or their string value
                     if (enteredElt.value is bool)
                     {
                         if (_value is string)
                         {
-                            // int.Parse throws on text that is not an integer, leaving the element
-                            // unchanged.
-                            _value = int.Parse((string)_value);
+                            // "true" or "false" is read as is; other text must be an integer, and
+                            // int.Parse throws on anything else, leaving the element unchanged.
+                            _value = bool.TryParse((string)_value, out bool parsed) ? (object)parsed : int.Parse((string)_value);
                         }
                         if (_value is int)
                         {
@@ -143,23 +147,20 @@ namespace VelneTo
                     // that will hold it; with no dot, lastPt is -1 and the whole path is the name.
                     int lastPt = _path.LastIndexOf('.');
                     string lastPath = _path.Substring(lastPt + 1);
-                    // A path with no dot keeps its full text, so the holder is then looked up by
-                    // the new attribute's own name.
+                    // A path with no dot names a direct child, so the holder is then this database.
                     if (lastPt > 0)
                     {
                         _path = _path.Substring(0,lastPt);
                     }
-                    DataElement incluedingBase = ((AttributeDatabase)obj).GetElementFromPath(_path);
+                    DataElement incluedingBase = lastPt < 0 ? obj : ((AttributeDatabase)obj).GetElementFromPath(_path);
                     FreeAttribute freeAtt = new FreeAttribute(lastPath, _value);
                     ((AttributeDatabase)incluedingBase).AddInternal(freeAtt);
                     // Deal with primitive types
-                    if (incluedingBase.value is bool && _value is int)
+                    if (freeAtt.value is bool && _value is int)
                     {
                         _value = ((int)_value).ToBool();
                     }
-                    // The value is also written to the holder itself, not only to the new
-                    // attribute.
-                    incluedingBase.value = _value;
+                    freeAtt.value = _value;
                     return "OK";
                 }
                 else

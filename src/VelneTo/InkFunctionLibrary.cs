@@ -371,9 +371,8 @@ namespace VelneTo
 
         protected virtual object ink_GetObjCount(int _ownerId, string _name)
         {
-            // FindById returning null for an unknown owner is not guarded here, so only a missing
-            // "inventory" element is handled as an error.
-            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId).GetElementFromPath("inventory") as EnumerableDatabase;
+            // An unknown owner, like an owner with no "inventory" element, is handled as an error.
+            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId)?.GetElementFromPath("inventory") as EnumerableDatabase;
 
             // -1 means the owner has no inventory, which keeps it distinct from a real count of 0.
             if (ed == null)
@@ -386,7 +385,7 @@ namespace VelneTo
 
         protected virtual object ink_GetObj(int _ownerId, string _name, int _number)
         {
-            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId).GetElementFromPath("inventory") as EnumerableDatabase;
+            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId)?.GetElementFromPath("inventory") as EnumerableDatabase;
 
             if (ed == null)
             {
@@ -403,7 +402,7 @@ namespace VelneTo
 
         bool HasObj(int _ownerId, int _objId)
         {
-            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId).GetElementFromPath("inventory") as EnumerableDatabase;
+            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId)?.GetElementFromPath("inventory") as EnumerableDatabase;
 
             if (ed == null)
             {
@@ -414,7 +413,7 @@ namespace VelneTo
 
         protected virtual void ink_AddObj(int _ownerId, int _objId)
         {
-            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId).GetElementFromPath("inventory") as EnumerableDatabase;
+            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId)?.GetElementFromPath("inventory") as EnumerableDatabase;
 
             if (ed == null)
             {
@@ -427,10 +426,6 @@ namespace VelneTo
             if (!HasObj(_ownerId, _objId))
             {
                 DataElement de = UniqueObject<DataElement>.FindById<DataElement>(_objId);
-                // The owner id is written before the null check on de, so an id that resolves to
-                // no DataElement can still have its internal_ownerId changed even though nothing
-                // is added to the inventory.
-                AttributeDatabase.SetAttributeValueFromPath(_objId, "internal_ownerId", _ownerId);
 
                 // Error
                 if (de == null)
@@ -438,6 +433,8 @@ namespace VelneTo
                     return;
                 }
 
+                // The owner id is written only once the object is known to exist.
+                AttributeDatabase.SetAttributeValueFromPath(_objId, "internal_ownerId", _ownerId);
                 ed.AddInstance(de);
             }
             else
@@ -448,7 +445,7 @@ namespace VelneTo
 
         protected virtual object ink_RemObj(int _ownerId, int _objId)
         {
-            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId).GetElementFromPath("inventory") as EnumerableDatabase;
+            EnumerableDatabase ed = UniqueObject<DataElement>.FindById<AttributeDatabase>(_ownerId)?.GetElementFromPath("inventory") as EnumerableDatabase;
 
             DataElement de = UniqueObject<DataElement>.FindById<DataElement>(_objId);
 
@@ -596,8 +593,11 @@ namespace VelneTo
         protected virtual object ink_GetInventory(int _id)
         {
             Character c = UniqueObject<DataElement>.FindById<Character>(_id);
-            // An unknown id makes c null, and the call then throws; there is no false fallback
-            // here as in the other lookups.
+            // An unknown id gives false, as in the other lookups.
+            if (c == null)
+            {
+                return false;
+            }
             return c.GetInventory().id;
         }
 
@@ -631,8 +631,7 @@ namespace VelneTo
             }
 
             // This check is not an else of the float branch, so a value that is neither float nor
-            // int is left unchanged, and an int value with a float increment fails on the (int)
-            // cast below.
+            // int is left unchanged, and an int value with a float increment takes it truncated.
             if (v is int)
             {
                 if (_value is string)
@@ -641,7 +640,7 @@ namespace VelneTo
                 }
 
                 // In this case cast it as an int
-                AttributeDatabase.SetAttributeValueFromPath(_objId, _path, (int)_value + (int)v);
+                AttributeDatabase.SetAttributeValueFromPath(_objId, _path, (int)Toolkit.TryCoerce<int>(_value) + (int)v);
                 return;
             }
         }
@@ -711,14 +710,14 @@ namespace VelneTo
         #region Other Springs Binding Functions
 
         /// <summary>
-        /// With no arguments the result depends only on inkRandomIterator, which this class never
-        /// changes, so repeated calls return the same value.
+        /// With no arguments the result depends only on inkRandomIterator, which each such call
+        /// advances, so repeated calls return new values.
         /// </summary>
         protected virtual object ink_RandomHash(object[] args)
         {
             if (args.Length == 0)
             {
-                return Toolkit.xxHashRandom.Value(inkRandomIterator);
+                return Toolkit.xxHashRandom.Value(inkRandomIterator++);
             }
             int[] nargs = new int[args.Length];
             for (var i = 0; i < args.Length; i++)

@@ -205,14 +205,13 @@ namespace VelneTo
         }
 
         /// <summary>
-        /// Reuses the list that has the same name or adds a new one. A list added here is not in
-        /// listFinder until BuildFinders runs, so calling again with that name before then adds a
-        /// second list, and BuildFinders then throws on the repeated name.
+        /// Reuses the list that has the same name or adds a new one. The name is looked up in the
+        /// serialized lists, since listFinder stays empty until BuildFinders runs.
         /// </summary>
         public void SetReferenceList<T>(string _name, T[] _objects, Converter<T, string> _namingFunction) where T : ScriptableObject
         {
-            GenericReferenceList refList;
-            if (listFinder.TryGetValue(_name, out refList))
+            GenericReferenceList refList = genericReferenceLists.Find(l => l.name == _name);
+            if (refList != null)
             {
                 refList.list.Clear();
                 refList.finder.Clear();
