@@ -345,6 +345,8 @@ namespace VelneTo
             SetStoryPlayerVariables(player);
             taskManager.AddPendingTask(textDisplayer.Clear(out float f));
             var team = player.GetCrew().GetContent().ConvertAll<Character>(a => a as Character);
+            // A crew lost whole this turn has no interlude: the turn passes to the next player.
+            if (team.Count == 0) { game.NextPlayerInterlude(); return; }
             story.variablesState[INKVAR_CHARACTERS] = player.GetCrew().id;
             story.variablesState[INKVAR_TEAM] = team.Count;
             story.variablesState[INKVAR_TEAM_NAMES] = Character.MakeTeamNames(team);

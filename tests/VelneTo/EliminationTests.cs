@@ -12,8 +12,8 @@ namespace Tests
 {
     /// <summary>
     /// Elimination through the story (host/Data/velneto-elimination.txt plays it from the intro): a crew that sends all
-    /// of its characters to the Reef Serpent and follows it down into the reef loses them all; the next turn's start
-    /// drops that player and, with one crew left, ends the game with the winner's title.
+    /// of its characters to the Reef Serpent and follows it down into the reef loses them all and has no interlude; the
+    /// next turn's start drops that player and, with one crew left, ends the game with the winner's title.
     /// </summary>
     [Collection("engine")]
     public class EliminationTests
@@ -49,7 +49,7 @@ namespace Tests
                 // The other crew's hand goes to its ship.
                 Do("click End of turn");
 
-                bool followed = false;
+                bool followed = false, watched = false;
                 for (int i = 0; i < 40 && game.currentPhase != GameSystem.GamePhase.ENDGAME; i++)
                 {
                     Do("wait 1");
@@ -61,12 +61,14 @@ namespace Tests
                         followed = true;
                     }
                     else if (screen.Contains("button Label: Mend the sails")) { Do("click Mend the sails"); }
-                    else if (screen.Contains("button Label: Tell stories by the lantern")) { Do("click Tell stories by the lantern"); }
+                    else if (screen.Contains("button Label: Tell stories by the lantern")) { Do("click Tell stories by the lantern"); watched = followed; }
                     else { Do("click ClickCatcher"); }
                 }
                 Do("wait 1");
 
                 Assert.True(followed);
+                // The lost crew has no interlude; the winner's crew still keeps the first night's watch.
+                Assert.True(watched);
                 Assert.Equal(GameSystem.GamePhase.ENDGAME, game.currentPhase);
                 Assert.True(game.GetMapPiecesCount() < game.settings.mapPiecesTarget);
                 Assert.Empty(lost.GetCrew().GetContent());
