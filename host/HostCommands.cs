@@ -266,16 +266,7 @@ namespace Host
             if (button != null)
             {
                 Vector3 p = ReachablePoint(button.gameObject, out bool reached);
-                if (reached)
-                {
-                    Input.SetMouse(p);
-                    Frame();
-                    Input.SetMouseButton(0, true);
-                    Frame();
-                    Input.SetMouseButton(0, false);
-                    Frame();
-                    return;
-                }
+                if (reached) { PressAt(p); return; }
             }
             // An IMGUI button of that label, drawn in the last GUI pass (a label's trailing spaces need not be typed).
             string imgui = Engine.GuiButtons.FirstOrDefault(b => b == name) ?? Engine.GuiButtons.FirstOrDefault(b => b.Trim() == name);
@@ -291,15 +282,21 @@ namespace Host
                 // Anything else by name: a press and release on it.
                 Vector3 p = ReachablePoint(found[0], out bool reached);
                 if (!reached) { Console.WriteLine("(" + name + " is covered; pressing on " + Hit(p)?.name + ")"); }
-                Input.SetMouse(p);
-                Frame();
-                Input.SetMouseButton(0, true);
-                Frame();
-                Input.SetMouseButton(0, false);
-                Frame();
+                PressAt(p);
                 return;
             }
             Console.WriteLine("no button: " + name);
+        }
+
+        /// <summary>The mouse onto a screen point, then a left press and release there, a frame each.</summary>
+        static void PressAt(Vector3 p)
+        {
+            Input.SetMouse(p);
+            Frame();
+            Input.SetMouseButton(0, true);
+            Frame();
+            Input.SetMouseButton(0, false);
+            Frame();
         }
 
         // ------------------------------------------------------------------ what the screen shows
