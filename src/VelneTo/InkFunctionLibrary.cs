@@ -252,7 +252,7 @@ namespace VelneTo
             {
                 object[] outputs = null;
 
-                baseFunc((T)Toolkit.TryCoerce<T>(args[0]));
+                baseFunc(Toolkit.TryCoerce<T>(args[0]));
 
                 return outputs;
             };
@@ -264,7 +264,7 @@ namespace VelneTo
             {
                 object[] outputs = null;
 
-                baseFunc((T1)Toolkit.TryCoerce<T1>(args[0]), (T2)Toolkit.TryCoerce<T2>(args[1]));
+                baseFunc(Toolkit.TryCoerce<T1>(args[0]), Toolkit.TryCoerce<T2>(args[1]));
 
                 return outputs;
             };
@@ -276,7 +276,7 @@ namespace VelneTo
             {
                 object[] outputs = null;
 
-                baseFunc((T1)Toolkit.TryCoerce<T1>(args[0]), (T2)Toolkit.TryCoerce<T2>(args[1]), (T3)Toolkit.TryCoerce<T3>(args[2]));
+                baseFunc(Toolkit.TryCoerce<T1>(args[0]), Toolkit.TryCoerce<T2>(args[1]), Toolkit.TryCoerce<T3>(args[2]));
 
                 return outputs;
             };
@@ -303,7 +303,7 @@ namespace VelneTo
             {
                 object[] outputs = new object[1];
 
-                outputs[0] = baseFunc((T1)Toolkit.TryCoerce<T1>(args[0]));
+                outputs[0] = baseFunc(Toolkit.TryCoerce<T1>(args[0]));
 
                 return outputs;
             };
@@ -315,7 +315,7 @@ namespace VelneTo
             {
                 object[] outputs = new object[1];
 
-                outputs[0] = baseFunc((T1)Toolkit.TryCoerce<T1>(args[0]), (T2)Toolkit.TryCoerce<T2>(args[1]));
+                outputs[0] = baseFunc(Toolkit.TryCoerce<T1>(args[0]), Toolkit.TryCoerce<T2>(args[1]));
 
                 return outputs;
             };
@@ -327,7 +327,7 @@ namespace VelneTo
             {
                 object[] outputs = new object[1];
 
-                outputs[0] = baseFunc((T1)Toolkit.TryCoerce<T1>(args[0]), (T2)Toolkit.TryCoerce<T2>(args[1]), (T3)Toolkit.TryCoerce<T3>(args[2]));
+                outputs[0] = baseFunc(Toolkit.TryCoerce<T1>(args[0]), Toolkit.TryCoerce<T2>(args[1]), Toolkit.TryCoerce<T3>(args[2]));
 
                 return outputs;
             };
@@ -351,7 +351,7 @@ namespace VelneTo
         {
             // When absolute is false, the current ink value is coerced to float and f is added to
             // it. Example: a stored 3 with f = 1.5 becomes 4.5.
-            story.variablesState[var] = absolute ? f : ((float)Toolkit.TryCoerce<float>(story.variablesState[var]) + f);
+            story.variablesState[var] = absolute ? f : (Toolkit.TryCoerce<float>(story.variablesState[var]) + f);
         }
 
         #region Callbacks
@@ -484,18 +484,18 @@ namespace VelneTo
         {
             int queryCount = 0;
 
-            EnumerableDatabase location = UniqueObject<DataElement>.FindById<EnumerableDatabase>(_inventoryId);
+            EnumerableDatabase database = UniqueObject<DataElement>.FindById<EnumerableDatabase>(_inventoryId);
 
             // Returns false instead of a query id when the inventory id is unknown; QUERY_COUNT
             // keeps the value from the previous query.
-            if (location == null)
+            if (database == null)
             {
                 return false;
             }
             List<AttributeDatabase> queryResult;
             // SmartQuery returns the query handle while queryResult supplies the count, which is
             // stored in QUERY_COUNT so the story can read it without another call.
-            object q = Queries.SmartQuery(location, _request, out queryResult);
+            object q = Queries.SmartQuery(database, _request, out queryResult);
             queryCount = queryResult.Count;
             story.variablesState[INKVAR_QUERY_COUNT] = queryCount;
             return q;
@@ -547,12 +547,7 @@ namespace VelneTo
 
         protected virtual object ink_GetValue(int _objId, string _path)
         {
-            object value = AttributeDatabase.GetAttributeValueFromPath(_objId, _path);
-            if (value != null)
-            {
-                return value;
-            }
-            return null;
+            return AttributeDatabase.GetAttributeValueFromPath(_objId, _path);
         }
 
         protected virtual void ink_SetValue(int _objId, string _path, object _value)
@@ -640,7 +635,7 @@ namespace VelneTo
                 }
 
                 // In this case cast it as an int
-                AttributeDatabase.SetAttributeValueFromPath(_objId, _path, (int)Toolkit.TryCoerce<int>(_value) + (int)v);
+                AttributeDatabase.SetAttributeValueFromPath(_objId, _path, Toolkit.TryCoerce<int>(_value) + (int)v);
                 return;
             }
         }
