@@ -260,7 +260,7 @@ namespace VelneTo
                     Character character = baseList[i] as Character;
                     if ((bool)character.GetValueFromPath("attributes.available"))
                     {
-                        preforkCharacters.Add((Character)baseList[i]);
+                        preforkCharacters.Add(character);
                     }
                 }
             }
@@ -282,15 +282,15 @@ namespace VelneTo
                         // or empties it. That is why it is usually placed last so it can be
                         // dropped.
                         case "not":
-                            Character exception = _characterAliases.GetCharacter(subparams[1].Trim());
-                            postforkCharacters.Remove(exception);
+                            Character excluded = _characterAliases.GetCharacter(subparams[1].Trim());
+                            postforkCharacters.Remove(excluded);
                             break;
                         case "!":
-                            int APOSTROPHEscope = 1;
+                            int lastSpeakerScope = 1;
                             // "!:2" excludes the two most recent speakers. The scope is capped by
                             // the length of LastSpeakers, and a non-numeric scope throws.
-                            if (subparams.Length >= 2) APOSTROPHEscope = int.Parse(subparams[1].Trim());
-                            for (int a = 0; a < APOSTROPHEscope && a < _characterAliases.LastSpeakers.Count; a++)
+                            if (subparams.Length >= 2) lastSpeakerScope = int.Parse(subparams[1].Trim());
+                            for (int a = 0; a < lastSpeakerScope && a < _characterAliases.LastSpeakers.Count; a++)
                             {
                                 postforkCharacters.Remove(_characterAliases.LastSpeakers[a]);
                             }
@@ -483,7 +483,7 @@ namespace VelneTo
                         }
                     }
 
-                    _visibleText = _choice.text.Remove(tagIndex, tagLength + 1 /*+1 because OBJECT_DEPENDENT_CHOICE_END_TAG length is 1 char*/);
+                    _visibleText = _choice.text.Remove(tagIndex, tagLength + OBJECT_DEPENDENT_CHOICE_END_TAG.Length);
                     return true;
                 }
                 return false;
