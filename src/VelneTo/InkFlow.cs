@@ -242,13 +242,10 @@ namespace VelneTo
             // Team order matters: the first character at the location becomes the leader. An empty
             // team throws.
             game.SetLeader(team[0]);
-            int leaderid = team[0].id;
             SetStoryLocationVariables(location);
             SetStoryPlayerVariables(game.GetCurrentPlayer());
-            int recruitid = -1;
             if (location.recruitCandidates.Count > 0)
             {
-                recruitid = location.recruitCandidates[0].id;
                 game.SetRecruit(location.recruitCandidates[0]);
             }
             // BLUR is a random integer that is -1, 0 or 1; the upper bound of 2 is exclusive.
@@ -415,7 +412,7 @@ namespace VelneTo
 
         bool StartIntro(out Player activePlayer)
         {
-            Action a = game.NextPlayerIntro;
+            Action nextPlayerIntro = game.NextPlayerIntro;
             // The chapter list is built on the first call only. Its order is the pre-intro, then
             // optional intros for each living player, then an optional post-intro.
             if (introIterator == 0)
@@ -431,7 +428,7 @@ namespace VelneTo
                     introChapters.Add(new PlayerChapter(null, INKVAR_CHAPTER_POSTINTRO));
             }
             // The first chapter plays without a transition; each later one triggers one.
-            StartNarration(introChapters[introIterator].player, introChapters[introIterator].chapter, introIterator != 0, a);
+            StartNarration(introChapters[introIterator].player, introChapters[introIterator].chapter, introIterator != 0, nextPlayerIntro);
             activePlayer = introChapters[introIterator].player;
             introIterator++;
             // Returns true once the last intro chapter has been started.
@@ -799,14 +796,14 @@ namespace VelneTo
                 _inkChoices[i].text = ReplaceNewlines(_inkChoices[i].text);
 
                 // Object choices
-                if (InkParser.ParseItemChoice(_inkChoices[i], out string text, out string request2, out int specifyDatabase))
+                if (InkParser.ParseItemChoice(_inkChoices[i], out string text, out string objectRequest, out int specifyDatabase))
                 {
                     // noCharacter means the choice asks for a character who is not present, so the
                     // choice is hidden.
                     InkParser.ParseCharacterChoice(_inkChoices[i], characterAliases, companions, out string notUsed, out Character character, out bool noCharacter);
-                    if (!noCharacter && ObjectChoiceRequest(request2, specifyDatabase, out var result, out var inap))
+                    if (!noCharacter && ObjectChoiceRequest(objectRequest, specifyDatabase, out var objectOptions, out var inappropriateOptions))
                     {
-                        var choice = ObjectChoice(InkParser.RemoveCharacterTag(text), request2, _inkChoices[i].index, character, specifyDatabase, result, inap);
+                        var choice = ObjectChoice(InkParser.RemoveCharacterTag(text), objectRequest, _inkChoices[i].index, character, specifyDatabase, objectOptions, inappropriateOptions);
                         choices.Add(choice);
                         if (character != null) characterAliases.RegisterCharacterChoice(character);
                         objectChoiceCount++; choiceCount++;
@@ -827,7 +824,7 @@ namespace VelneTo
                 }
 
                 // Companions chocies
-                if (InkParser.ParseCompanionChoice(_inkChoices[i], out text, out request2, out specifyDatabase))
+                if (InkParser.ParseCompanionChoice(_inkChoices[i], out text, out objectRequest, out specifyDatabase))
                 {
                     choices.Add(CharacterChoice(text, _inkChoices[i].index, null));
                     choiceCount++;
@@ -976,7 +973,7 @@ namespace VelneTo
             // A specifyDatabase of zero or more selects a database by id. A negative value uses
             // the leader's current inventory.
             if (_specifyDatabase >= 0) database = UniqueObject<DataElement>.FindById<EnumerableDatabase>(_specifyDatabase);
-            int success = Queries.NewQuery_Advanced(database, _request, out results, out inappropriates);
+            Queries.NewQuery_Advanced(database, _request, out results, out inappropriates);
             // The choice is offered only when at least one item matches. Inappropriate items are
             // listed, but they do not make the choice appear by themselves.
             return results.Count > 0;
