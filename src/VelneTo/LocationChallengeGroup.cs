@@ -38,10 +38,10 @@ namespace VelneTo
                 // Centred row: with three icons the offsets are -1, 0 and 1 times iconSpacing.
                 icon.rectTransform.anchoredPosition = icon.spawnOffset + iconSpacing * (i - (challenges.Count - 1) / 2f);
                 icon.statName = challenges[i].stat;
-                Material stat;
-                ui.GetStatIcon(challenges[i].stat, out stat);
+                Material statMaterial;
+                ui.GetStatIcon(challenges[i].stat, out statMaterial);
                 icon.statIcon.sprite = GetChallengeIcon(challenges[i].stat);
-                icon.statFrame.color = stat.GetColor("_LightColor");
+                icon.statFrame.color = statMaterial.GetColor("_LightColor");
                 icon.Init(challenges[i]);
                 icons.Add(icon);
             }

@@ -17,9 +17,9 @@ namespace VelneTo {
 			ui = _locationUI.ui;
 			// The screen position is converted to canvas coordinates, then offset.
 			rectTransform.anchoredPosition = ui.MousePosToAnchoredPos(correctScreenPos) + spawnOffset;
-			Material stat;
-			statIcon.sprite = ui.GetStatIcon(locationUI.location.benefit, out stat);
-			statFrame.color = stat.GetColor("_LightColor");
+			Material statMaterial;
+			statIcon.sprite = ui.GetStatIcon(locationUI.location.benefit, out statMaterial);
+			statFrame.color = statMaterial.GetColor("_LightColor");
 			// The map check comes after the tint, so it overrides it by hiding the frame. Map is
 			// enlarged 1.4x and resource 1.3x.
 			if (locationUI.location.benefit == "map") {

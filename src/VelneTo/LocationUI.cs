@@ -133,10 +133,7 @@ namespace VelneTo
 
         void Update()
         {
-            // The anchor position is world space despite the variable name.
-            Vector3 screenPosition = anchor.position;
-            
-            transform.position = screenPosition;
+            transform.position = anchor.position;
         }
 
         public void StackCard(CharacterCard card)
@@ -202,10 +199,10 @@ namespace VelneTo
 
             while (struggleCards.Count > 0)
             {
-                CharacterCard card2 = struggleCards[0];
-                Unstruggle(card2);
+                CharacterCard contender = struggleCards[0];
+                Unstruggle(contender);
 
-                card2.Unfree();
+                contender.Unfree();
             }
         }
 
