@@ -62,24 +62,24 @@ namespace VelneTo
             NamePart noun = nouns.Where(a=>a.minSize <= islandSize && a.maxSize > islandSize).ToList().WeightedRandom(a=>a.weight, Toolkit.GetRandomIterator());
 
             // An empty string entry leaves a word out, and no space is added after it.
-            string adj = prefix.names.GetRandom(Toolkit.GetRandomIterator());
+            string prefixWord = prefix.names.GetRandom(Toolkit.GetRandomIterator());
 
-            if (adj.Length > 0)
+            if (prefixWord.Length > 0)
             {
-                adj += " ";
+                prefixWord += " ";
             }
 
-            string nonadj = adjective.names.GetRandom(Toolkit.GetRandomIterator());
+            string adjectiveWord = adjective.names.GetRandom(Toolkit.GetRandomIterator());
 
-            if (nonadj.Length > 0)
+            if (adjectiveWord.Length > 0)
             {
-                nonadj += " ";
+                adjectiveWord += " ";
             }
 
-            string nn = noun.names.GetRandom(Toolkit.GetRandomIterator());
+            string nounWord = noun.names.GetRandom(Toolkit.GetRandomIterator());
 
             // Built as "[prefix ]of [adjective ]noun", so "of" always appears.
-            return adj + "of " + nonadj + nn;
+            return prefixWord + "of " + adjectiveWord + nounWord;
         }
     }
 }
