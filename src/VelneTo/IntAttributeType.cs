@@ -32,8 +32,7 @@ namespace VelneTo
 
         public override Attribute Instantiate()
         {
-            var attr = new IntAttribute(name, defaultValue, this);
-            return attr;
+            return new IntAttribute(name, defaultValue, this);
         }
 
         /// <summary>

@@ -36,8 +36,8 @@ namespace VelneTo
 
             // Assumes obj is an Item built from an ItemTemplate; any other type throws on the
             // cast.
-            ItemTemplate item = (ItemTemplate)(obj as Item).template;
-            Sprite sprite = item.sprite;
+            ItemTemplate template = (obj as Item).template;
+            Sprite sprite = template.sprite;
 
             // With no sprite the prefab's own image is kept.
             if (sprite != null)

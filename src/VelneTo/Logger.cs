@@ -60,11 +60,9 @@ namespace VelneTo
                 }
             }
 
-            string _content = content + sb.ToString();
-
             Debug.Log("write");
 
-            System.IO.File.WriteAllText("log.txt", _content);
+            System.IO.File.WriteAllText("log.txt", content + sb.ToString());
 
         }
     }
