@@ -145,10 +145,10 @@ namespace VelneTo
                         currentTrack = c.target;
                         AudioClip clip;
 
-                        bool onOff = (c.target != null);
+                        bool play = (c.target != null);
 
 
-                        if (onOff)
+                        if (play)
                         {
                             source.loop = c.loop;
 
@@ -170,11 +170,11 @@ namespace VelneTo
                         // A zero duration with a target sets volume to 1 at once.
                         if (c.duration > 0f)
                         {
-                            currentCommandCoroutine = StartCoroutine(Fade(source, onOff ? 0f : 1f, onOff ? 1 : 0, c.duration));
+                            currentCommandCoroutine = StartCoroutine(Fade(source, play ? 0f : 1f, play ? 1 : 0, c.duration));
                         }
                         else
                         {
-                            if (!onOff) // a stop!
+                            if (!play) // a stop!
                             {
                                 source.Stop();
                             }
@@ -187,7 +187,7 @@ namespace VelneTo
                         // Yields the last fade coroutine, even one started by an earlier command.
                         yield return currentCommandCoroutine;
 
-                        if (!onOff)
+                        if (!play)
                         {
                             source.Stop();
                         }
