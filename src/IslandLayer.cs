@@ -38,12 +38,12 @@ public class IslandLayer : MonoBehaviour {
 		// create locations spots
 		if (locationSpots.Length <= 0) {
 			locationSpots = new Transform[2];
-			var go1 = new GameObject("locationSpot1");
-			go1.transform.SetParent(transform);
-			locationSpots[0] = go1.transform;
-			go1 = new GameObject("locationSpot2");
-			go1.transform.SetParent(transform);
-			locationSpots[1] = go1.transform;
+			var spot = new GameObject("locationSpot1");
+			spot.transform.SetParent(transform);
+			locationSpots[0] = spot.transform;
+			spot = new GameObject("locationSpot2");
+			spot.transform.SetParent(transform);
+			locationSpots[1] = spot.transform;
 		}
 	}
 

@@ -42,9 +42,9 @@ public class ItemBuilder : ScriptableObject, ISerializationCallbackReceiver
             _values.Add(_values.Count > 0 ? _values[_values.Count-1] : string.Empty);
         }
 
-        string k = string.Empty;
+        string suffix = string.Empty;
 
-        // Duplicate keys are kept by adding asterisks: a second "hp" becomes "hp*". The suffix k
+        // Duplicate keys are kept by adding asterisks: a second "hp" becomes "hp*". The suffix
         // is not reset between keys, so later duplicates can get longer suffixes.
         for (int i = 0; i != Math.Min(_properties.Count, _values.Count); i++)
         {
@@ -54,11 +54,11 @@ public class ItemBuilder : ScriptableObject, ISerializationCallbackReceiver
             }
             else
             {
-                while ( _myDictionary.ContainsKey( _properties[i] + k.ToString() ) )
+                while ( _myDictionary.ContainsKey( _properties[i] + suffix ) )
                 {
-                    k += "*";
+                    suffix += "*";
                 }
-                _myDictionary.Add(_properties[i]+ k.ToString(), _values[i]);
+                _myDictionary.Add(_properties[i]+ suffix, _values[i]);
             }
         }
     }
