@@ -19,7 +19,7 @@ public static class CanvasExtensions
 
     public static Rect ToScreenSpace(this RectTransform rectTransform, Rect localRect)
     {
-        Vector2 size = Vector2.Scale(localRect.size, Vector2.one);
+        Vector2 size = localRect.size;
         // Projects through Camera.main, so it needs a main camera tagged in the scene.
         Vector3 position = Camera.main.WorldToScreenPoint(rectTransform.position);
         Rect rect = new Rect(position.x, Screen.height - position.y, size.x, size.y);
@@ -64,7 +64,7 @@ public static class CanvasExtensions
     }
     public static Rect RectTransformToViewport(this RectTransform rectTransform, Rect rect)
     {
-        return new Rect(rect.x + rectTransform.anchoredPosition3D.x, rect.y + (Screen.height - rectTransform.anchoredPosition3D.y) - rect.height * (0), rect.width, rect.height);
+        return new Rect(rect.x + rectTransform.anchoredPosition3D.x, rect.y + (Screen.height - rectTransform.anchoredPosition3D.y), rect.width, rect.height);
     }
 
     public static void SetPivot(this RectTransform rectTransform, Vector2 pivot)

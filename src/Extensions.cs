@@ -38,7 +38,7 @@ public static class Extensions
     public static Coroutine Process<T>(this MonoBehaviour script, float duration, float delay, Action<float, T[]> step,
         AnimationCurve curve = null, params T[] args)
     {
-        return script.StartCoroutine(Toolkit.DefaultCoroutine(duration, delay, (float t, T[] o) => { step(t, o); },
+        return script.StartCoroutine(Toolkit.DefaultCoroutine(duration, delay, step,
             null, curve, args));
     }
 
