@@ -19,8 +19,7 @@ namespace Swing.Boats
 
         public static Location RandomLocation()
         {
-            var newLoc = new Location();
-            return newLoc;
+            return new Location();
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace Swing.Boats {
 				if (i != 0) {
 					winrateStr += " - ";
 				}
-				winrateStr += game.players[i].name + " : " + (((float)wins[i] / (float)gameResults.Count)*100) + "%";
+				winrateStr += game.players[i].name + " : " + (((float)wins[i] / gameResults.Count)*100) + "%";
 			}
 			Debug.Log(winrateStr);
 		}

@@ -95,7 +95,7 @@ namespace Swing.TGQ
                 // This requires every track to have a clip and a nonzero tempo.
                 musicTracks[i].loopEndBeat = Mathf.Round(musicTracks[i].clip.length / (float)(60.0 / musicTracks[i].tempo));
                 musicTracks[i].name = musicTracks[i].clip.name;
-                musicTracks[i].transitionMaxDuration = (float)(60 / musicTracks[i].tempo) * musicTracks[i].switchBeatUnit;
+                musicTracks[i].transitionMaxDuration = (60 / musicTracks[i].tempo) * musicTracks[i].switchBeatUnit;
             }
         }
 
