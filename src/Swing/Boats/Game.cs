@@ -316,11 +316,11 @@ namespace Swing.Boats
 
         public void Choose(int choiceIndex)
         {
-            var _choice = currentSituation.choice;
+            var choice = currentSituation.choice;
             // Ignored when the current situation has no choice.
-            if (_choice != null)
+            if (choice != null)
             {
-                currentSituation = _choice.Choose(choiceIndex);
+                currentSituation = choice.Choose(choiceIndex);
                 ApplyCurrentSituation();
             }
         }

@@ -73,13 +73,13 @@ namespace Swing.Boats {
 			// No game has ended yet: there is nothing to print.
 			if (gameResults.Count == 0) return;
 			int[] wins = new int[game.players.Length];
-			int a = 0;
+			int turnSum = 0;
 			for (int i = 0;i < gameResults.Count;i++) {
 				if (gameResults[i].winnerId >= 0) wins[gameResults[i].winnerId]++;
-				a += gameResults[i].turn;
+				turnSum += gameResults[i].turn;
 			}
 			// Each recorded turn counts, including games with no winner (winnerId below zero).
-			Debug.Log("average win turn : " + (float)a / gameResults.Count);
+			Debug.Log("average win turn : " + (float)turnSum / gameResults.Count);
 
 			var endTurns = gameResults.ConvertAll(r => r.turn).OrderBy(i => i).ToList();
 			Debug.Log("min = " + endTurns[0]);

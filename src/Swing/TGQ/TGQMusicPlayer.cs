@@ -28,7 +28,7 @@ namespace Swing.TGQ
         double loopTime;
         int startSamples;
 
-        bool debugBool;
+        bool debugSecondTrack;
 
         bool shouldChangeClip;
         bool switchPending;
@@ -102,11 +102,11 @@ namespace Swing.TGQ
         void BuildFinder()
         {
             finder.Clear();
-            foreach(var i in musicTracks)
+            foreach(var track in musicTracks)
             {
                 // Spaces become underscores, so switch tags must use underscores; duplicate clip
                 // names throw here.
-                finder.Add(i.name.Replace(' ', '_'), i);
+                finder.Add(track.name.Replace(' ', '_'), track);
             }
         }
 
@@ -153,14 +153,14 @@ namespace Swing.TGQ
 
         float SwitchTrack(MusicTrack _track, float _preTime)
         {
-            double s = AudioSettings.dspTime;
+            double now = AudioSettings.dspTime;
             PendingSource().clip = _track.clip;
             double oldLoop = this.nextLoopTime - loopTime;
             double minuteBeatDuration = 60.0 / currentTrack.tempo;
             // Rounds up to the next switch unit counted from the current loop start; at 120 bpm
             // with a unit of 2 that is every 1 s. For example 2.3 s after the loop start with no
             // pre-time gives a switch at 3 s.
-            float bars = Mathf.CeilToInt((float)((s + _preTime - oldLoop) / (minuteBeatDuration * currentTrack.switchBeatUnit)));
+            float bars = Mathf.CeilToInt((float)((now + _preTime - oldLoop) / (minuteBeatDuration * currentTrack.switchBeatUnit)));
             bars *= currentTrack.switchBeatUnit;
             nextLoopTime = bars * minuteBeatDuration + oldLoop;
             if (_track.useStinger)
@@ -170,7 +170,7 @@ namespace Swing.TGQ
                 double stingerMinuteBeat = 60.0 / stinger.tempo;
                 // The stinger is started early so that its switch beat lands on the switch point.
                 double stingerEndTime = nextLoopTime - stinger.switchBeat * stingerMinuteBeat;
-                if (s < stingerEndTime - 0.1)
+                if (now < stingerEndTime - 0.1)
                 {
                     stingerSource.timeSamples = 0;
                     stingerSource.PlayScheduled(stingerEndTime);
@@ -179,8 +179,8 @@ namespace Swing.TGQ
                 {
                    // When it is too late to play the whole stinger, it starts part way in, 0.1 s
                    // from now, and fades in from volume 0 in Update.
-                   stingerSource.timeSamples = (int)((s - stingerEndTime + 0.1) * stinger.clip.frequency);
-                    stingerSource.PlayScheduled(s + 0.1);
+                   stingerSource.timeSamples = (int)((now - stingerEndTime + 0.1) * stinger.clip.frequency);
+                    stingerSource.PlayScheduled(now + 0.1);
                     stingerSource.volume = 0;
                 }
             }
@@ -214,8 +214,8 @@ namespace Swing.TGQ
             // The debug switch needs a track already playing to sync on.
             if(playing && Input.GetKeyDown(KeyCode.M))
             {
-                debugBool = !debugBool;
-                SwitchTrack(musicTracks[debugBool?1:0],0);
+                debugSecondTrack = !debugSecondTrack;
+                SwitchTrack(musicTracks[debugSecondTrack?1:0],0);
             }
             // The old source keeps its clip until it stops, so the current audio is not cut; it
             // then gets the new track's clip for later loops.
