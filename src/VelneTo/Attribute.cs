@@ -123,12 +123,12 @@ namespace VelneTo
         public override void Edit(object _newValue)
         {
             // A boxed long or float is not an int, so it becomes null.
-            value = _newValue as int?; ;
+            value = _newValue as int?;
         }
 
         public override object CoerceToAttributeType(object _value)
         {
-            return _value.TryCoerce<int>(); ;
+            return _value.TryCoerce<int>();
         }
     }
 
@@ -160,12 +160,12 @@ namespace VelneTo
 
         public override void Edit(object _newValue)
         {
-            value = _newValue; ;
+            value = _newValue;
         }
 
         public override object CoerceToAttributeType(object _value)
         {
-            return _value; ;
+            return _value;
         }
     }
 }

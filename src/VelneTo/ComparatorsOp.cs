@@ -31,7 +31,7 @@ namespace VelneTo
         /// </summary>
         public static bool Equality(object a, object b)
         {
-            return a.Equals(b); ;
+            return a.Equals(b);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace VelneTo
 
         public static bool Different(object a, object b)
         {
-            return !a.Equals(b); ;
+            return !a.Equals(b);
         }
     }
 }
