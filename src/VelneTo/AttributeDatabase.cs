@@ -261,8 +261,7 @@ namespace VelneTo
                     splittedPath[i] = "label";
                 }
             }
-            DataElement outName = GetDataElementFromPath(splittedPath, 0);
-            return outName;
+            return GetDataElementFromPath(splittedPath, 0);
         }
 
         private bool TryGetDataElementFromPath(string[] _splittedPath, int _recursionLvl, out DataElement _value)

@@ -154,7 +154,7 @@ public class BoatsTextDisplayer : TextDisplayer
 
 	public override Task DisplayChoices(List<ELRIVIOChoice> _choices)
 	{
-		SimpleTask t = new SimpleTask(
+		return new SimpleTask(
 			begin: () =>
 			{
 				// Also sets the list that OnGUI draws as fallback buttons.
@@ -208,8 +208,6 @@ public class BoatsTextDisplayer : TextDisplayer
 			},
 			description: "showChoices"
 		);
-
-		return t;
 	}
 
 	public override Task Clear(out float _duration)

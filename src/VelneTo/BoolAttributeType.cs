@@ -32,8 +32,7 @@ namespace VelneTo
         /// </summary>
         public override Attribute Instantiate()
         {
-            var attr = new BoolAttribute(name, defaultValue, this);
-            return attr;
+            return new BoolAttribute(name, defaultValue, this);
         }
     }
 }

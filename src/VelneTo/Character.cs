@@ -68,8 +68,7 @@ namespace VelneTo
 
         public string ShortName()
         {
-            string label = (string)AttributeDatabase.GetAttributeValueFromPath(this.id, "label");
-            return label;
+            return (string)AttributeDatabase.GetAttributeValueFromPath(this.id, "label");
         }
 
         public string CompleteName()

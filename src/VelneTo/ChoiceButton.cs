@@ -37,8 +37,7 @@ public class ChoiceButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 		rectTransform = this.GetComponent<RectTransform>();
 		// Gives this button its own copy of the material, so setting the shader offset does not
 		// change other buttons.
-		Material m = Instantiate(text.material);
-		text.material = m;
+		text.material = Instantiate(text.material);
 		canvasGroup = this.GetComponent<CanvasGroup>();
 	}
 
@@ -76,13 +75,11 @@ public class ChoiceButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 		// so every letter has faded in by the end.
 		text.materialForRendering.SetFloat("_CrossFadeOffset", -5);
 
-		Coroutine p = this.Process(textAppearTime * text.text.Length, 0.3f,
+		yield return this.Process(textAppearTime * text.text.Length, 0.3f,
 			(t, arg) =>
 			{
 				text.materialForRendering.SetFloat("_CrossFadeOffset", t * (text.text.Length + 5));
 			});
-
-		yield return p;
 
 		// After the reveal, swaps to the shared fixed material and destroys this button's copy.
 		Destroy(text.material);
@@ -105,7 +102,7 @@ public class ChoiceButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 		GetComponent<HorizontalLayoutGroup>().childControlHeight = false;
 		GetComponent<HorizontalLayoutGroup>().childControlWidth = false;
 
-		Coroutine c = this.Process(0.5f, 0f,
+		this.Process(0.5f, 0f,
 			(t, arg) =>
 			{
 				scaling = t;
