@@ -102,7 +102,7 @@ public class ChoiceButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 		GetComponent<HorizontalLayoutGroup>().childControlHeight = false;
 		GetComponent<HorizontalLayoutGroup>().childControlWidth = false;
 
-		this.Process(0.5f, 0f,
+		this.Process(duration, 0f,
 			(t, arg) =>
 			{
 				scaling = t;
