@@ -152,9 +152,9 @@ namespace VelneTo
                     {
                         _path = _path.Substring(0,lastPt);
                     }
-                    DataElement incluedingBase = lastPt < 0 ? obj : ((AttributeDatabase)obj).GetElementFromPath(_path);
+                    DataElement holder = lastPt < 0 ? obj : ((AttributeDatabase)obj).GetElementFromPath(_path);
                     FreeAttribute freeAtt = new FreeAttribute(lastPath, _value);
-                    ((AttributeDatabase)incluedingBase).AddInternal(freeAtt);
+                    ((AttributeDatabase)holder).AddInternal(freeAtt);
                     // Deal with primitive types
                     if (freeAtt.value is bool && _value is int)
                     {

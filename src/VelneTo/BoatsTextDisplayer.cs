@@ -99,11 +99,11 @@ public class BoatsTextDisplayer : TextDisplayer
 			int vertexIndex = textInfo.characterInfo[currentChar].vertexIndex;
 			if(textInfo.characterInfo[currentChar].isVisible)
 			{
-				Color32 c0 = originalVertexColors[vertexIndex];
-				newVertexColors[vertexIndex + 0] = c0;
-				newVertexColors[vertexIndex + 1] = c0;
-				newVertexColors[vertexIndex + 2] = c0;
-				newVertexColors[vertexIndex + 3] = c0;
+				Color32 originalColor = originalVertexColors[vertexIndex];
+				newVertexColors[vertexIndex + 0] = originalColor;
+				newVertexColors[vertexIndex + 1] = originalColor;
+				newVertexColors[vertexIndex + 2] = originalColor;
+				newVertexColors[vertexIndex + 3] = originalColor;
 
 				narrativeText.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
 			}

@@ -174,8 +174,8 @@ namespace VelneTo
         {
             for (int i = 0; i < slots.Length; i++)
             {
-                bool b = dragging && !(combatPhase && locationUI.location.challenges.Count > 0);
-                if (!b)
+                bool showSlots = dragging && !(combatPhase && locationUI.location.challenges.Count > 0);
+                if (!showSlots)
                 {
                     slots[i].enabled = false;
                 }

@@ -32,9 +32,9 @@ public class DatabaseTest : MonoBehaviour
 
 		foreach(ItemTemplate template in startItems)
 		{
-			AttributeTable instAuraList = new AttributeTable("attributes", itemAttributeSet);
-			template.FillAttributes(instAuraList);
-			Item item = new Item(template.name, instAuraList, template);
+			AttributeTable attributes = new AttributeTable("attributes", itemAttributeSet);
+			template.FillAttributes(attributes);
+			Item item = new Item(template.name, attributes, template);
 
 			db.AddInstance(item);
 		}

@@ -168,19 +168,19 @@ namespace VelneTo
         {
             EntryPointData data = this;
             Deck deck;
-            EntryPoint temp = null;
+            EntryPoint entryPoint = null;
             // Descends through nested decks, one Pick per level, until a quest is found or a deck
             // returns nothing; the entry returned is the one from the innermost deck.
             while (!(data is Quest) && data != null)
             {
                 deck = data as Deck;
-                temp = deck.Pick();
-                if (temp != null)
-                    data = temp.GetData();
+                entryPoint = deck.Pick();
+                if (entryPoint != null)
+                    data = entryPoint.GetData();
                 else
                     data = null;
             }
-            _entryPoint = temp;
+            _entryPoint = entryPoint;
             return data as Quest;
         }
 
