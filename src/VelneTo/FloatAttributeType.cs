@@ -32,8 +32,7 @@ namespace VelneTo
 
         public override Attribute Instantiate()
         {
-            var attr = new FloatAttribute(name, defaultValue, this);
-            return attr;
+            return new FloatAttribute(name, defaultValue, this);
         }
 
         /// <summary>

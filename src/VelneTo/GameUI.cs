@@ -429,13 +429,13 @@ namespace VelneTo
             // keeps fixed slots.
             while(playerInfoLeftBlock.childCount < 4)
             {
-                RectTransform g = Instantiate(emptyPlayerInfoPrefab, playerInfoLeftBlock, false);
+                Instantiate(emptyPlayerInfoPrefab, playerInfoLeftBlock, false);
                 // Guard against an endless loop if instantiating does not add a child.
                 Toolkit.OverflowControl();
             }
             while (playerInfoRightBlock.childCount < 4)
             {
-                RectTransform g = Instantiate(emptyPlayerInfoPrefab, playerInfoRightBlock, false);
+                Instantiate(emptyPlayerInfoPrefab, playerInfoRightBlock, false);
                 Toolkit.OverflowControl();
             }
         }
@@ -711,7 +711,7 @@ namespace VelneTo
 
             while (playerInfoLeftBlock.childCount < 4)
             {
-                RectTransform g = Instantiate(emptyPlayerInfoPrefab, playerInfoLeftBlock, false);
+                Instantiate(emptyPlayerInfoPrefab, playerInfoLeftBlock, false);
                 Toolkit.OverflowControl();
             }
             // The right column is trimmed back to 4 entries by destroying the extras from index 4
@@ -831,7 +831,7 @@ namespace VelneTo
                 {
                     characterList.Add(item.character);
                 }
-                var placeResult = game.TryPlaceCharacters(characterList, hoveredLocationUI.location);
+                game.TryPlaceCharacters(characterList, hoveredLocationUI.location);
             }
             else if (card is PowerCard && hoveredLocationUI)
             {
@@ -1558,9 +1558,6 @@ namespace VelneTo
             Vector3 target = Camera.main.transform.position;
             target.x = 0;
             target.y = 0;
-
-            var pos = Camera.main.transform.position;
-            var cameraZoom = Camera.main.fieldOfView;
 
             Camera.main.transform.position = target;
             Camera.main.fieldOfView = 60;

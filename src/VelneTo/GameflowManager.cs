@@ -465,7 +465,7 @@ namespace VelneTo
                 {
                     m_newBackgroundChangeTask.WaitFor(m_transitionPreTask);
 
-                    m_newSceneDisplaySubtasks.Add((Task)m_transitionPreTask);
+                    m_newSceneDisplaySubtasks.Add(m_transitionPreTask);
                     
                     // Lets the music player set the pre-transition length and unlock it once its
                     // switch duration is known.
@@ -481,7 +481,7 @@ namespace VelneTo
                 if (m_transitionPostTask != null)
                 {
                     m_transitionPostTask.WaitFor(m_newBackgroundChangeTask);
-                    m_newSceneDisplaySubtasks.Add((Task)m_transitionPostTask);
+                    m_newSceneDisplaySubtasks.Add(m_transitionPostTask);
                 }
 
                 /* background change task : AFTEr pre transition task
@@ -848,7 +848,7 @@ namespace VelneTo
                 databaseSubject = UniqueObject<DataElement>.FindById<EnumerableDatabase>(_specifyDatabase);
             }
 
-            int code = Queries.NewQuery_Advanced(databaseSubject, _request, out results, out inappropriates);
+            Queries.NewQuery_Advanced(databaseSubject, _request, out results, out inappropriates);
 
             // The choice is offered only when at least one object matches the request.
             return results.Count > 0;
@@ -888,7 +888,7 @@ namespace VelneTo
         {
             if (story.canContinue)
             {
-                string text = story.Continue(); 
+                story.Continue(); 
 
                 if (story.currentErrors != null)
                 {
