@@ -42,7 +42,7 @@ namespace VelneTo
             float turnSpecific = 1f;
             // Compared by GameObject name. The Map deck is never weighted on turns 0 and 1, and on
             // turn 2 its factor of 10000 makes it dominate.
-            if (name == "Map")
+            if (name == DeckSystem.MAP_DECK)
             {
                 if (turn <= 1)
                 {
