@@ -558,8 +558,8 @@ namespace VelneTo
             yield return fade;
             // A fade to white with t running from 0 to 1, which hides the narrative before the
             // next game turn.
-            var fadeScreen = Extensions.Process<bool>(this, fadeDuration, 0, (t,args) => { this.fadeScreen.color = new Color(1, 1, 1, t); }, fadeCurve);
-            yield return fadeScreen;
+            var fadeToWhite = Extensions.Process<bool>(this, fadeDuration, 0, (t,args) => { this.fadeScreen.color = new Color(1, 1, 1, t); }, fadeCurve);
+            yield return fadeToWhite;
             narrativeGroup.alpha = 0;
             narrationBackground.enabled = true;
             narrativeGroup.interactable = false;
@@ -606,8 +606,8 @@ namespace VelneTo
             narrationBackground.enabled = true;
             narrativeGroup.interactable = false;
             Debug.Log("<color=#0000FF>IntroBegin</color>" + Time.time);
-            var fadeScreen = Extensions.Process<bool>(this, fadeDuration, 0, (t,args) => { this.fadeScreen.color = new Color(1, 1, 1, 1 - t); }, fadeCurve);
-            yield return fadeScreen;
+            var fadeFromWhite = Extensions.Process<bool>(this, fadeDuration, 0, (t,args) => { this.fadeScreen.color = new Color(1, 1, 1, 1 - t); }, fadeCurve);
+            yield return fadeFromWhite;
             // A null player clears the crew cards and hides the left panel for the intro.
             PlayerNarrativeTurn(null);
             this.fadeScreen.raycastTarget = false;
@@ -1535,8 +1535,8 @@ namespace VelneTo
             narrativeGroup.interactable = false;
             narrativeGroup.blocksRaycasts = false;
             Debug.Log("<color=#0000FF>InterludeStart</color>" + Time.time);
-            var fadeScreen = Extensions.Process<bool>(this, fadeDuration, 0, (t, args) => { this.fadeScreen.color = new Color(1, 1, 1, 1 - t); }, fadeCurve);
-            yield return fadeScreen;
+            var fadeFromWhite = Extensions.Process<bool>(this, fadeDuration, 0, (t, args) => { this.fadeScreen.color = new Color(1, 1, 1, 1 - t); }, fadeCurve);
+            yield return fadeFromWhite;
             yield return new WaitForSeconds(interludePauseDuration);
             var fade = StartCoroutine(ShowNarrativeUI(true, interludeFadeDuration));
             yield return fade;
@@ -1832,14 +1832,14 @@ namespace VelneTo
                 switch (attribute)
                 {
                     case "strength":
-                        string losersName = "themselves";
+                        string reflexivePronoun = "themselves";
                         // A single winner uses that character's own reflexive pronoun instead of
                         // "themselves".
                         if (winners.Count == 1)
                         {
-                            losersName = (string)AttributeDatabase.GetAttributeValueFromPath(winners[0].id, "himself");
+                            reflexivePronoun = (string)AttributeDatabase.GetAttributeValueFromPath(winners[0].id, "himself");
                         }
-                        txt = string.Format("{0} imposed {1} by <color=#F54D31FF>force.</color>", Character.MakeTeamNames(winners,false), losersName);
+                        txt = string.Format("{0} imposed {1} by <color=#F54D31FF>force.</color>", Character.MakeTeamNames(winners,false), reflexivePronoun);
                         break;
                     case "mind":
                         txt = string.Format("{0} <color=#4BA3ADFF>outsmarted</color> {1} and got to the {2} first.", Character.MakeTeamNames(winners,false), Character.MakeTeamNames(losers,false), location.name);
@@ -1958,12 +1958,12 @@ namespace VelneTo
             foreach(LocationUI locationUI in islandLocations)
             {
                 if (locationUI == null || locationUI.characterSlotGroup == null) continue;
-                foreach (var items in locationUI.characterSlotGroup.slottedCards)
+                foreach (var slotCards in locationUI.characterSlotGroup.slottedCards)
                 {
-                    foreach (var items2 in items)
+                    foreach (var card in slotCards)
                     {
-                        if (items2.character.id == id)
-                            items2.UpdateStats();
+                        if (card.character.id == id)
+                            card.UpdateStats();
                     }
                 }
             }
