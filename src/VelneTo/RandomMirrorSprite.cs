@@ -18,11 +18,11 @@ namespace VelneTo
             {
                 // Range(0,2) yields 0 or 1, mapped by *2-1 to -1 or +1; the seed is position times
                 // 200, rounded, with a distinct last seed per axis.
-                currentScale.x *= (Random.Range(0, 2, Mathf.RoundToInt(transform.position.x * 200), Mathf.RoundToInt(transform.position.y * 200), (int)0)*2)-1;
+                currentScale.x *= (Random.Range(0, 2, Mathf.RoundToInt(transform.position.x * 200), Mathf.RoundToInt(transform.position.y * 200), 0)*2)-1;
             }
             if (mirrorY)
             {
-                currentScale.y *= (Random.Range(0, 2, Mathf.RoundToInt(transform.position.x * 200), Mathf.RoundToInt(transform.position.y * 200), (int)1)*2)-1;
+                currentScale.y *= (Random.Range(0, 2, Mathf.RoundToInt(transform.position.x * 200), Mathf.RoundToInt(transform.position.y * 200), 1)*2)-1;
             }
             transform.localScale = currentScale;
             Destroy(this);

@@ -138,7 +138,7 @@ namespace VelneTo
                 // so its id is set.
                 foreach (ItemTemplate t in (_template as CharacterTemplate).inventoryAtStart)
                 {
-                    DataElement item = InstantiateTemplate(t as InstantiableTemplate);
+                    DataElement item = InstantiateTemplate(t);
                     inventory.AddInstance(item);
                     AttributeDatabase.SetAttributeValueFromPath(item.id, "internal_ownerId", Character.id);
                 }

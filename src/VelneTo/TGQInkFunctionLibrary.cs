@@ -384,7 +384,7 @@ namespace VelneTo
 			}
 			else
 			{
-				return (object)base.ink_GetValue(_objId, _path);
+				return base.ink_GetValue(_objId, _path);
 			}
 
 			

@@ -93,7 +93,7 @@ namespace VelneTo {
 			if(rgh.collider)
 			{
 				var collider = rgh.collider;
-				var locationUI = (LocationUI)collider.gameObject.GetComponent<LocationUI>();
+				var locationUI = collider.gameObject.GetComponent<LocationUI>();
 				if (locationUI) {
 					locationUIFound = true;
 
