@@ -219,8 +219,7 @@ namespace VelneTo
 			List<AttributeDatabase> finalResult = elemsA.Union(elemsB).ToList();
 			_queryCount = finalResult.Count;
 
-			int result = @global.AddNewQueryResult(finalResult);
-			return result;
+			return @global.AddNewQueryResult(finalResult);
 		}
 
 		public static int SubtractQueries(int _queryA, int _queryB, out int _queryCount)
@@ -241,8 +240,7 @@ namespace VelneTo
 			List<AttributeDatabase> finalResult = elemsA.Except(elemsB).ToList();
 			_queryCount = finalResult.Count;
 
-			int result = @global.AddNewQueryResult(finalResult);
-			return result;
+			return @global.AddNewQueryResult(finalResult);
 		}
 
 		public static int GetQueryCount(int _queryId) 

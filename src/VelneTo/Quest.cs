@@ -106,8 +106,7 @@ namespace VelneTo
 
         public string GetLog(string prefix)
         {
-            string _log = prefix + Name() + "\n";
-            return _log;
+            return prefix + Name() + "\n";
         }
     }
 }

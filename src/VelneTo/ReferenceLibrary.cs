@@ -115,8 +115,7 @@ namespace VelneTo
                 AttributeTable attributes = new AttributeTable("attributes", itemAttributeSet);
                 _template.FillAttributes(attributes);
                 attributes.EditAttribute("template", "itm_" + _template.name);
-                Item Item = new Item("itm_" + _template.name, attributes, _template as ItemTemplate);
-                return Item;
+                return new Item("itm_" + _template.name, attributes, _template as ItemTemplate);
             }
             else if (_template is CharacterTemplate)
             {
@@ -161,8 +160,7 @@ namespace VelneTo
                 EnumerableDatabase npcs = new EnumerableDatabase("npcs");
                 _template.FillAttributes(attributes);
                 attributes.EditAttribute("template", "loc_" + _template.name);
-                Location Location = new Location("loc_" + _template.name, attributes, inventory, characters, npcs, _template as LocationTemplate, false);
-                return Location;
+                return new Location("loc_" + _template.name, attributes, inventory, characters, npcs, _template as LocationTemplate, false);
             }
             return null;
         }

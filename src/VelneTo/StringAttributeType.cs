@@ -29,8 +29,7 @@ namespace VelneTo
 
         public override Attribute Instantiate()
         {
-            var attr = new StringAttribute(name, defaultValue, this);
-            return attr;
+            return new StringAttribute(name, defaultValue, this);
         }
     }
 }

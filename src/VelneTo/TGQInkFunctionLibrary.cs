@@ -237,8 +237,7 @@ namespace VelneTo
 				runtimeRecruitInfo.recruitTemplate = referenceLibrary.GetTemplateReference(recruitTemplateName) as CharacterTemplate;
 				runtimeRecruitInfo.randomRecruit = false;
 
-				int rookieId = game.AddRecruitFromRecruitInfo(game.GetCurrentLocation(), runtimeRecruitInfo);
-				return rookieId;
+				return game.AddRecruitFromRecruitInfo(game.GetCurrentLocation(), runtimeRecruitInfo);
 			}
 			game.deckSystem.AddRecruitTemplate(recruitTemplateName);
 			return false;
@@ -252,8 +251,7 @@ namespace VelneTo
 			if (inkFlow.Initialized)
 			{
 				runtimeRecruitInfo = new EventCardTemplate.RecruitInfo();
-				int rookieId = game.AddRecruitFromRecruitInfo(game.GetCurrentLocation(), runtimeRecruitInfo);
-				return rookieId;
+				return game.AddRecruitFromRecruitInfo(game.GetCurrentLocation(), runtimeRecruitInfo);
 			}
 			game.deckSystem.AddRandomRecruit();
 			return false;

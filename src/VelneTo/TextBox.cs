@@ -69,11 +69,10 @@ namespace VelneTo
             // the scale-in ends.
             GetComponent<UnityEngine.UI.HorizontalOrVerticalLayoutGroup>().childControlHeight = false;
             GetComponent<UnityEngine.UI.HorizontalOrVerticalLayoutGroup>().childControlWidth = false;
-            Coroutine scaleIn = this.Process<float>(scaleDuration, 0, (t, a) =>
+            yield return this.Process<float>(scaleDuration, 0, (t, a) =>
             {
                 rectTransform.localScale = Vector3.one * t;
             }, scaleCurve);
-            yield return scaleIn;
             GetComponent<UnityEngine.UI.HorizontalOrVerticalLayoutGroup>().childControlHeight = true;
             GetComponent<UnityEngine.UI.HorizontalOrVerticalLayoutGroup>().childControlWidth = true;
         }
@@ -82,11 +81,10 @@ namespace VelneTo
         {
             // Set before the fade so CheckDisappearance does not start a second one.
             disappeared = true;
-            Coroutine disappear = this.Process<float>(1, 0, (a, b) =>
+            yield return this.Process<float>(1, 0, (a, b) =>
              {
                  canvasGroup.alpha = 1 - a;
              });
-            yield return disappear;
         }
 
         public void OnDisplayedAllText()

@@ -23,8 +23,7 @@ namespace VelneTo {
 		/// runs over 0.5 and the same end routine runs for both end callbacks.
 		/// </summary>
 		public virtual Task DisplayText(List<ELRIVIOTextContent> _textContents) {
-			StepTask task = new StepTask(DisplayText_Step, () => { DisplayText_Start(_textContents); }, DisplayText_End, DisplayText_End, 0.5f, "displayText");
-			return task;
+			return new StepTask(DisplayText_Step, () => { DisplayText_Start(_textContents); }, DisplayText_End, DisplayText_End, 0.5f, "displayText");
 		}
 
 		public virtual Task DisplayChoiceConsequence(ELRIVIOTextContent _choiceConsequence) {
@@ -33,8 +32,7 @@ namespace VelneTo {
 
 		public virtual Task DisplayChoices(List<ELRIVIOChoice> _choices) {
 			Debug.Log("displayChoices");
-			SimpleTask choiceTask = new SimpleTask(() => { choices = _choices; }, "showChoices");
-			return choiceTask;
+			return new SimpleTask(() => { choices = _choices; }, "showChoices");
 		}
 
 		/// <summary>

@@ -42,8 +42,7 @@ namespace VelneTo
         protected override EntryPoint DeckPick()
         {
             // Picks a token with chance in proportion to its weight.
-            var entryPoint = Toolkit.WeightedRandom(tokens, a => a.Weight(), Toolkit.GetRandomIterator());
-            return entryPoint;
+            return Toolkit.WeightedRandom(tokens, a => a.Weight(), Toolkit.GetRandomIterator());
         }
     }
 }
