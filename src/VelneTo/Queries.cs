@@ -80,29 +80,29 @@ namespace VelneTo
 				// no OR. An empty string still yields one term.
 				string [] requests = _request.Split('&');
 				List<Request> returnValue = new List<Request>(requests.Length);
-				string s = null;
+				string comparatorKey = null;
 
 				for (int i = 0; i < requests.Length; i++)
 				{ 					
 					// The first operator key found in the term wins, so dictionary order decides
-					// between overlapping keys such as "=" and "!=". s is reset per term, so a term
+					// between overlapping keys such as "=" and "!=". comparatorKey is reset per term, so a term
 					// with no operator compares with "=".
-					s = null;
+					comparatorKey = null;
 					foreach (KeyValuePair<string, Comparator> compareOp in ComparatorsOp.comparators)
 					{
 						if (requests[i].Contains(compareOp.Key))
 						{
-							s = compareOp.Key;
+							comparatorKey = compareOp.Key;
 							break;
 						}
 					}
 
-					if (s == null)
+					if (comparatorKey == null)
 					{
-						s = "=";
+						comparatorKey = "=";
 					}
 
-					string [] currentRequest = requests[i].Trim().Split(new[]{s}, StringSplitOptions.RemoveEmptyEntries);
+					string [] currentRequest = requests[i].Trim().Split(new[]{comparatorKey}, StringSplitOptions.RemoveEmptyEntries);
 					object requestValue;
 
 					// A term with no value, e.g. "visible", becomes a boolean check against true.
@@ -115,7 +115,7 @@ namespace VelneTo
 						requestValue = true;
 					}
 					returnValue.Add( 
-						new Request(currentRequest[0], requestValue, ComparatorsOp.comparators[s]));
+						new Request(currentRequest[0], requestValue, ComparatorsOp.comparators[comparatorKey]));
 				}
 				return returnValue;
 			}

@@ -75,23 +75,23 @@ namespace VelneTo
         {
             bool boolResult = typeof(T) == typeof(bool);
 
-            var editDist = new System.Text.StringBuilder(expression);
-            editDist.Replace("&&", "&").Replace("&", "&&"); // patch for '&', written once or twice
+            var expressionBuilder = new System.Text.StringBuilder(expression);
+            expressionBuilder.Replace("&&", "&").Replace("&", "&&"); // patch for '&', written once or twice
             // Two-character comparisons are parked as ">>", "<<" and "!!" so the '=' to '==' pass
             // skips them, then restored. For example, "age=35&str>=2" becomes "age==35&&str>=2";
             // "==" is first brought back to "=" so that it is not doubled again.
-            editDist.Replace(">=", ">>");
-            editDist.Replace("<=", "<<");
-            editDist.Replace("!=", "!!");
-            editDist.Replace("==", "=").Replace("=", "==");
-            editDist.Replace(">>", ">=");
-            editDist.Replace("<<", "<=");
-            editDist.Replace("!!", "!=");
+            expressionBuilder.Replace(">=", ">>");
+            expressionBuilder.Replace("<=", "<<");
+            expressionBuilder.Replace("!=", "!!");
+            expressionBuilder.Replace("==", "=").Replace("=", "==");
+            expressionBuilder.Replace(">>", ">=");
+            expressionBuilder.Replace("<<", "<=");
+            expressionBuilder.Replace("!!", "!=");
             // The word "id" is replaced with the target's id, the word "all" with true; names
             // that only hold these letters (width, tall) stay.
-            ReplaceWord(editDist, "id", id);
-            ReplaceWord(editDist, "all", "true");
-            expression = editDist.ToString();
+            ReplaceWord(expressionBuilder, "id", id);
+            ReplaceWord(expressionBuilder, "all", "true");
+            expression = expressionBuilder.ToString();
 
             // Operands are split out by the separators. Numbers and boolean literals stay, and
             // everything else is looked up as an attribute path.
@@ -108,19 +108,19 @@ namespace VelneTo
                 // A Trait counts as present, so it becomes true. A missing attribute becomes
                 // false.
                 if (val is Trait) { val = "true"; }
-                ReplaceWord(editDist, token, val == null ? "false" : val.ToString());
+                ReplaceWord(expressionBuilder, token, val == null ? "false" : val.ToString());
             }
 
-            editDist.Replace("True", "true");
-            editDist.Replace("False", "false");
+            expressionBuilder.Replace("True", "true");
+            expressionBuilder.Replace("False", "false");
             // For non-bool results, booleans become 1 and 0 so they can take part in arithmetic.
             if (!boolResult)
             {
-                editDist.Replace("true", 1.ToString());
-                editDist.Replace("false", 0.ToString());
+                expressionBuilder.Replace("true", 1.ToString());
+                expressionBuilder.Replace("false", 0.ToString());
             }
 
-            return editDist.ToString();
+            return expressionBuilder.ToString();
         }
 
         /// <summary>

@@ -23,9 +23,9 @@ namespace VelneTo
         /// Copies name, path and duration from the builder; keeps the builder so Builder can return
         /// it later.
         /// </summary>
-        public Quest(QuestBuilder _map) : base()
+        public Quest(QuestBuilder _builder) : base()
         {
-            builder = _map;
+            builder = _builder;
             name = builder.name;
             chapterPath = new Path(builder.path);
             duration = builder.duration;

@@ -131,7 +131,7 @@ namespace VelneTo
                 children.Add(attributes);
                 children.Add(traitAttributes);
                 children.Add(specialAttributes);
-                Character Character = new Character("chr_" + _template.name, children, _template as CharacterTemplate, false);
+                Character character = new Character("chr_" + _template.name, children, _template as CharacterTemplate, false);
                 // Each starting item becomes its own element, placed in the inventory and tagged
                 // with this character's id as its owner. The character must exist before this loop
                 // so its id is set.
@@ -139,18 +139,18 @@ namespace VelneTo
                 {
                     DataElement item = InstantiateTemplate(t);
                     inventory.AddInstance(item);
-                    AttributeDatabase.SetAttributeValueFromPath(item.id, "internal_ownerId", Character.id);
+                    AttributeDatabase.SetAttributeValueFromPath(item.id, "internal_ownerId", character.id);
                 }
 
                 // Each trait is written under both the traits and attributes branches of the
                 // character.
                 foreach (Trait _t in (_template as CharacterTemplate).traits)
                 {
-                    AttributeDatabase.AddValueFromPath(Character.id, "traits." + _t.name, _t);
-                    AttributeDatabase.AddValueFromPath(Character.id, "attributes." + _t.name, _t);
+                    AttributeDatabase.AddValueFromPath(character.id, "traits." + _t.name, _t);
+                    AttributeDatabase.AddValueFromPath(character.id, "attributes." + _t.name, _t);
                 }
 
-                return Character;
+                return character;
             }
             else if (_template is LocationTemplate)
             {
@@ -293,9 +293,9 @@ namespace VelneTo
         private void BuildFinder<T, U>(Dictionary<string, T> finder, List<U> list) where T : ScriptableObject where U : Reference<T>
         {
             finder.Clear();
-            foreach (Reference<T> spr in list)
+            foreach (Reference<T> reference in list)
             {
-                finder.Add(spr.key, spr.target);
+                finder.Add(reference.key, reference.target);
             }
         }
 

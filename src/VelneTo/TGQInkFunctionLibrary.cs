@@ -365,15 +365,15 @@ namespace VelneTo
 		/// </summary>
 		protected override object ink_GetValue(int _objId, string _path)
 		{
-			bool fistLetterUppercase = false;
+			bool firstLetterUppercase = false;
 			// Throws on an empty path.
 			if(char.IsUpper(_path[0]))
 			{
-				fistLetterUppercase = true;
+				firstLetterUppercase = true;
 				_path = _path.ToLower();
 			}
 
-			if(fistLetterUppercase)
+			if(firstLetterUppercase)
 			{
 				// Capitalising assumes the stored value is a non-empty string; other types fail
 				// the cast.

@@ -32,12 +32,12 @@ namespace VelneTo {
 
 
 		private void Update() {
-			var raycastGizmos = new List<RaycastResult>();
+			var raycastResults = new List<RaycastResult>();
 			var pointerData = new PointerEventData(this.eventSystem);
 			pointerData.position = pointerPosition;
 			pointerData.pressPosition = pointerPosition;
 			// The raycast uses the position from before this frame's cursor move.
-			this.eventSystem.RaycastAll(pointerData, raycastGizmos);
+			this.eventSystem.RaycastAll(pointerData, raycastResults);
 
 			ui.padPosition = pointerPosition;
 
@@ -64,7 +64,7 @@ namespace VelneTo {
 				ui.ClickOnCanvas();
 				// Only the first hit carrying a Button, DroppableCard or CardHolder gets the
 				// press. Button wins on the same object.
-				foreach (RaycastResult result in raycastGizmos) {
+				foreach (RaycastResult result in raycastResults) {
 					DroppableCard card = result.gameObject.GetComponent<DroppableCard>();
 					Button button = result.gameObject.GetComponent<Button>();
 					CardHolder cardHolder = result.gameObject.GetComponent<CardHolder>();
@@ -83,16 +83,16 @@ namespace VelneTo {
 				}
 			}
 
-			RaycastHit2D rgh;
+			RaycastHit2D hit;
 			Ray eyeBall;
 			eyeBall = Camera.main.ScreenPointToRay((Vector3)pointerPosition + Vector3.forward * 10);
-			rgh = Physics2D.GetRayIntersection(eyeBall, 1000, LayerMask.GetMask("Interactable"));
+			hit = Physics2D.GetRayIntersection(eyeBall, 1000, LayerMask.GetMask("Interactable"));
 
 			bool locationUIFound = false;
 
-			if(rgh.collider)
+			if(hit.collider)
 			{
-				var collider = rgh.collider;
+				var collider = hit.collider;
 				var locationUI = collider.gameObject.GetComponent<LocationUI>();
 				if (locationUI) {
 					locationUIFound = true;
@@ -108,8 +108,8 @@ namespace VelneTo {
 
 
 			// A hit slot group re-enters its location every frame it is under the pointer.
-			if (raycastGizmos.Count > 0) {
-				foreach (RaycastResult result in raycastGizmos) {
+			if (raycastResults.Count > 0) {
+				foreach (RaycastResult result in raycastResults) {
 					var slotGroup = result.gameObject.GetComponentInParent<CharacterSlotGroup>();
 					if (slotGroup) {
 						if (hoveredLocationUI && hoveredLocationUI != slotGroup.locationUI) ui.LocationUIExit(hoveredLocationUI);
