@@ -244,7 +244,7 @@ namespace VelneTo
 		}
 
 		/// <summary>
-		/// Same two modes as ink_AddRandomRecruit's template variant, with a default RecruitInfo.
+		/// Same two modes as ink_AddRecruitTemplate, with a default RecruitInfo.
 		/// </summary>
 		object ink_AddRandomRecruit()
 		{
